@@ -1,0 +1,32 @@
+using Hangfire;
+using System;
+
+namespace portal.Jobs
+{
+    public static class JobRegistry
+    {
+    public static void RegisterRecurringJobs()
+    {
+        var mtzTime = TimeZoneInfo.FindSystemTimeZoneById("SE Asia Standard Time");
+
+        // Errors here are only written to the console, so the caller carries on with the job
+        // unregistered.
+        try
+        {
+            // 🔁 Ensure clean re-creation
+            RecurringJob.RemoveIfExists("debug-admin-leave-increment");
+            // A minutely schedule fires at the same moments in any time zone.
+            RecurringJob.AddOrUpdate<DebugLeaveOffJobService>(
+                "debug-admin-leave-increment",
+                x => x.IncrementAdminLeaveAsync(),
+                Cron.Minutely(),
+                new RecurringJobOptions { TimeZone = TimeZoneInfo.FindSystemTimeZoneById("SE Asia Standard Time") }
+            );
+        }
+        catch (Exception ex)
+        {
+            Console.WriteLine($"[Hangfire] ❌ Error registering jobs: {ex.Message}");
+        }
+    }
+    }
+}

@@ -1,0 +1,196 @@
+using AutoMapper;
+using Hangfire;
+using Microsoft.EntityFrameworkCore;
+using portal.Db;
+using portal.DTOs;
+using portal.Enums;
+using portal.Extensions;
+using portal.Models;
+
+namespace portal.Services;
+public class PriceApprovalNodeService:BaseNodeService<PriceApprovalNode, PriceApprovalNodeDTO, PriceApprovalNodeCreateDTO, PriceApprovalNodeUpdateDTO, PriceApprovalWorkflow>,IPriceApprovalNodeService
+{       
+        public PriceApprovalNodeService(ApplicationDbContext context, IMapper mapper, ILogger<PriceApprovalNodeService> logger)
+            : base(context, mapper, logger)
+        {
+        }
+
+        public async Task<bool> ApproveAsync(int nodeId, ApproveWithCommentDTO dto)
+    {    
+        int approverId = dto.ApproverId;
+
+        _logger.LogError("[PriceApprovalNodeService] Approve nodeId = {NodeId}", nodeId);
+
+        var node = await _context.PriceApprovalNodes
+            .FirstOrDefaultAsync(n => n.Id == nodeId)
+            ?? throw new InvalidOperationException("Không tìm thấy bước trong quy trình này. Lỗi hệ thống!");
+
+        var workflow = await _context.PriceApprovalWorkflows
+            .FirstOrDefaultAsync(wf => wf.Id == node.WorkflowId)
+            ?? throw new InvalidOperationException("Không tìm thấy quy trình.");
+
+        var codeName = GetType().Name;
+        var TemplateKey = codeName.Split(new[] { "Node", "Service", "Workflow" }, StringSplitOptions.None)[0]; // PriceApproval
+        _logger.LogError("[PriceApprovalNodeService] Approve workflow {WorkflowId} với TemplateKey = {TemplateKey}", workflow.Id, TemplateKey);
+
+        var participants = _context.Set<WorkflowNodeParticipant>()
+            .Where(p => p.WorkflowNodeId == node.Id && p.WorkflowNodeType.StartsWith(TemplateKey))
+            .Include(p => p.Employee)
+            .ToList();
+        _logger.LogError("[PriceApprovalNodeService] Found {ParticipantCount} participants for node {NodeId} in workflow {WorkflowId}", participants.Count, node.Id, workflow.Id);
+
+        var participant = participants.FirstOrDefault(p => p.EmployeeId == approverId)
+            ?? throw new InvalidOperationException("Không tìm thấy người phê duyệt cho bước này.");
+        if (approverId != participant.EmployeeId)
+        {
+            throw new InvalidOperationException("Bạn không được phép phê duyệt bước này.");
+        }
+        if (participant.ApprovalStatus != ApprovalStatusType.Pending)
+        {
+            throw new InvalidOperationException("Bạn chỉ có thể phê duyệt bước đang chờ.");
+        }
+        if (participant.ApprovalStartDate > DateTime.UtcNow)
+        {
+            throw new InvalidOperationException("Bạn không thể phê duyệt bước này trước ngày bắt đầu phê duyệt.");
+        }
+        if (participant.RaciRole == WorkflowParticipantRoleType.Informed)
+        {
+            throw new InvalidOperationException("Bạn không có quyền phê duyệt bước này vì bạn chỉ là người được thông báo.");
+        }
+
+        workflow.Status = GeneralWorkflowStatusType.Pending;
+        participant.ApprovalStatus = ApprovalStatusType.Approved;
+        participant.ApprovalDate = DateTime.UtcNow;
+        if (participant.ApprovalDate > participant.ApprovalStartDate)
+            participant.TAT = participant.ApprovalDate - participant.ApprovalStartDate;
+        else participant.TAT = TimeSpan.Zero;
+
+
+        if (!string.IsNullOrWhiteSpace(dto.Comment))
+        {
+            node.Comment = dto.Comment;
+        }
+
+        bool isNodeCompleted = false;
+
+        if (node.NodeApprovalLogic == WorkflowNodeApprovalLogic.Onlyone) // mặc định
+        {
+            isNodeCompleted = participants.Any(p => p.ApprovalStatus == ApprovalStatusType.Approved);
+        }
+
+        if (node.NodeApprovalLogic == WorkflowNodeApprovalLogic.Everyone)
+        {
+            isNodeCompleted = participants.All(p => p.ApprovalStatus == ApprovalStatusType.Approved);
+        }
+
+        if (isNodeCompleted)
+        {
+            node.Status = GeneralWorkflowStatusType.Approved;
+
+             // Nếu tất cả các node đã được duyệt -> hoàn thành toàn bộ quy trình
+            var allOtherNodesApproved = !_context.Set<PriceApprovalNode>()
+                                        .Any(n => n.WorkflowId == node.WorkflowId && n.Id != node.Id && n.Status != GeneralWorkflowStatusType.Approved);
+
+            if (allOtherNodesApproved)
+            {
+                workflow.Status = GeneralWorkflowStatusType.Approved;                   
+
+                if (dto.Comment is not null)
+                {
+                    workflow.Comment = dto.Comment;
+                }
+            }
+        }
+        
+        var workflowTypeDName = WorkflowResolver.GetDisplayName(TemplateKey); 
+
+        var @event= new ApprovalEvent
+        {
+            WorkflowId = workflow.MainId.ToString(),
+            WorkflowType = workflowTypeDName,
+            EmployeeId = workflow.SenderId,
+            ApproverName = participant.Employee.GetDisplayName(),
+            ApprovedAt = DateTime.UtcNow,
+            TriggeredBy = participant.Employee.MainId.ToString()
+        };
+
+        BackgroundJob.Enqueue<WorkflowEventHandler>(handler => handler.HandleApproval(@event));
+
+        await _context.SaveChangesAsync();
+        return true;
+    }
+
+    public async Task<bool> RejectAsync(int nodeId, RejectDTO dto)
+    {
+        var codeName = GetType().Name;
+        var TemplateKey = codeName.Split(new[] { "Node", "Service", "Workflow" }, StringSplitOptions.None)[0]; // PriceApproval
+        var node = await _context.PriceApprovalNodes
+            .FirstOrDefaultAsync(n => n.Id == nodeId)
+            ?? throw new InvalidOperationException("Không tìm thấy bước quy trình.");
+
+        var workflow = await _context.PriceApprovalWorkflows
+            .FirstOrDefaultAsync(wf => wf.Id == node.WorkflowId)
+            ?? throw new InvalidOperationException("Không tìm thấy quy trình.");
+
+        var participants = _context.Set<WorkflowNodeParticipant>()
+            .Where(p => p.WorkflowNodeId == node.Id && p.WorkflowNodeType.StartsWith(TemplateKey))
+            .Include(p => p.Employee)
+            .ToList();
+
+        var participant = participants.FirstOrDefault(p => p.EmployeeId == dto.ApproverId)
+            ?? throw new InvalidOperationException("Không tìm thấy người tham gia.");
+
+        if (dto.ApproverId != participant.EmployeeId)
+        {
+            throw new InvalidOperationException("Bạn không có quyền từ chối bước này.");
+        }
+
+        if (participant.ApprovalStatus != ApprovalStatusType.Pending)
+        {
+            throw new InvalidOperationException("Bạn chỉ có thể từ chối bước đang chờ phê duyệt.");
+        }
+
+        if (participant.ApprovalStartDate > DateTime.UtcNow)
+        {
+            throw new InvalidOperationException("Bạn không thể từ chối bước này trước thời gian bắt đầu phê duyệt.");
+        }
+
+        _logger.LogError("[PriceApprovalNodeService] Generating reject for workflow {WorkflowId} with template key {TemplateKey}", workflow.Id, TemplateKey);
+
+        participant.ApprovalStatus = ApprovalStatusType.Rejected;
+        participant.ApprovalDate = DateTime.UtcNow;
+        if (participant.ApprovalDate > participant.ApprovalStartDate)
+            participant.TAT = participant.ApprovalDate - participant.ApprovalStartDate;
+        else participant.TAT = TimeSpan.Zero;
+
+        if (!string.IsNullOrWhiteSpace(dto.RejectReason))
+        {
+            node.Comment = dto.RejectReason;
+        }
+
+        node.Status = GeneralWorkflowStatusType.Rejected;
+        workflow.Status = GeneralWorkflowStatusType.Rejected;
+
+        workflow.RejectReason = dto.RejectReason;
+   
+        
+        var workflowTypeDName = WorkflowResolver.GetDisplayName(TemplateKey); 
+
+        var @event= new RejectEvent
+        {
+            WorkflowId = workflow.MainId.ToString(),
+            WorkflowType = workflowTypeDName,
+            EmployeeId = workflow.SenderId,
+            ApproverName = participant.Employee.GetDisplayName(),
+            RejectedAt = DateTime.UtcNow,
+            TriggeredBy = participant.Employee.MainId.ToString(),
+            Reason= dto.RejectReason,
+        };
+
+        BackgroundJob.Enqueue<WorkflowEventHandler>(handler => handler.HandleRejection(@event));
+
+        await _context.SaveChangesAsync();
+        return true;
+    }    
+
+}

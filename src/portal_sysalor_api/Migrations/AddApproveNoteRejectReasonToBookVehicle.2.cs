@@ -1,0 +1,13 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using portal.Db;
+
+#nullable disable
+
+namespace portal_sysalor_api.Migrations
+{
+    [DbContext(typeof(ApplicationDbContext))]
+    [Migration("20260108024413_AddApproveNoteRejectReasonToBookVehicle")]
+    public partial class AddApproveNoteRejectReasonToBookVehicle : Migration { }
+}
