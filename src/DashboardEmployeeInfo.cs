@@ -1,6 +1,5 @@
 using AutoMapper;
 using portal.Models;
-using portal.DTO.BookMeetingRoom;
 
 
 public class DashboardEmployeeInfo : Profile

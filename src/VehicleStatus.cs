@@ -8,4 +8,5 @@ public enum VehicleStatus
     OutOfService,
     Archived,
     Other,
+    InUse,
 }

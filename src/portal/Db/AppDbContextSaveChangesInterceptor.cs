@@ -68,6 +68,8 @@ public class AppDbContextSaveChangesInterceptor : SaveChangesInterceptor
 
         var now = DateTime.UtcNow;
         var employeeId = GetCurrentEmployeeId();
+        // -1 means no request (a background job): no employee to record, so the audit ids stay empty.
+        int? auditEmployeeId = employeeId == -1 ? null : employeeId;
 
         // 1. Collect the added or modified entries currently in the context
         var entries = context.ChangeTracker.Entries<BaseModel>()
@@ -113,13 +115,13 @@ public class AppDbContextSaveChangesInterceptor : SaveChangesInterceptor
             {
                 if (entry.State == EntityState.Added)
                 {
-                    auditEntry.CurrentValues[nameof(Auditable.CreatedById)] = employeeId;
-                    auditEntry.CurrentValues[nameof(Auditable.UpdatedById)] = employeeId;
+                    auditEntry.CurrentValues[nameof(AuditInfo.CreatedById)] = auditEmployeeId;
+                    auditEntry.CurrentValues[nameof(AuditInfo.UpdatedById)] = auditEmployeeId;
                 }
                 else if (entry.State == EntityState.Modified)
                 {
-                    auditEntry.CurrentValues[nameof(Auditable.UpdatedById)] = employeeId;
-                    auditEntry.Property(nameof(Auditable.UpdatedById)).IsModified = true;
+                    auditEntry.CurrentValues[nameof(AuditInfo.UpdatedById)] = auditEmployeeId;
+                    auditEntry.Property(nameof(AuditInfo.UpdatedById)).IsModified = true;
                 }
             }
         }

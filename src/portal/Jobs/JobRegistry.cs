@@ -22,6 +22,15 @@ namespace portal.Jobs
                 Cron.Minutely(),
                 new RecurringJobOptions { TimeZone = TimeZoneInfo.FindSystemTimeZoneById("SE Asia Standard Time") }
             );
+
+            RecurringJob.RemoveIfExists("monthly-leaveoff-increment");
+            // Once a month; RunMonthlyIncrementAsync itself skips a month that already ran.
+            RecurringJob.AddOrUpdate<LeaveOffJobService>(
+                "monthly-leaveoff-increment",
+                x => x.RunMonthlyIncrementAsync(),
+                Cron.Monthly(),
+                new RecurringJobOptions { TimeZone = mtzTime }
+            );
         }
         catch (Exception ex)
         {

@@ -66,7 +66,7 @@ public class BaseModelWithOnlyIdService<TModel, TReadDTO, TCreateDTO, TUpdateDTO
 
     public virtual async Task<TReadDTO> GetByIdAsync(int id)
     {
-        TModel? entity = await _dbSet.FindAsync(id);
+        TModel? entity = await _dbSet.FindAsync((long)id);
         // Returns null when no row has this key, so callers must check.
         return entity is null ? default! : _mapper.Map<TReadDTO>(entity);
     }

@@ -3,7 +3,6 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using portal.DTOs;
 using portal.Db;
-using portal.DTOs.Widget;
 using portal.Models;
 
 namespace portal.Services

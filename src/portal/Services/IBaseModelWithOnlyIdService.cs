@@ -14,3 +14,8 @@ namespace portal.Services {
         Task<bool> DeleteAsync(long id);
     }
 }
+
+namespace portal.Services {
+    public interface IBaseModelWithOnlyIdService<TModel, TReadDTO, TCreateDTO, TUpdateDTO> : IBaseModelWithOnlyIdService<TModel, TReadDTO, TCreateDTO, TUpdateDTO, BaseFilterWithOnlyIdDTO> {
+    }
+}

@@ -15,3 +15,8 @@ namespace portal.Services {
         Task<bool> DeleteAsync(int id);
     }
 }
+
+namespace portal.Services {
+    public interface IBaseService<TModel, TReadDTO, TCreateDTO, TUpdateDTO> : IBaseService<TModel, TReadDTO, TCreateDTO, TUpdateDTO, BaseFilterDTO> {
+    }
+}

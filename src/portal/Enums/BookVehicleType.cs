@@ -1,0 +1,8 @@
+namespace portal.Enums
+{
+    public enum BookVehicleType
+    {
+        OneWay,
+        RoundTrip,
+    }
+}

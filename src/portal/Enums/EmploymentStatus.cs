@@ -1,0 +1,9 @@
+namespace portal.Enums
+{
+    public enum EmploymentStatus
+    {
+        Active,
+        SickLeave,
+        MaternityLeave,
+    }
+}

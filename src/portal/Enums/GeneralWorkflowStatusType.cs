@@ -1,0 +1,11 @@
+namespace portal.Enums
+{
+    public enum GeneralWorkflowStatusType
+    {
+        Draft,
+        Pending,
+        Onwaiting,
+        Approved,
+        Rejected,
+    }
+}

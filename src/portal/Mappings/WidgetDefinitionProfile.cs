@@ -1,0 +1,9 @@
+using portal.DTOs;
+using portal.Models;
+
+namespace portal.Mappings
+{
+    public class WidgetDefinitionProfile : BaseModelWithOnlyIdProfile<WidgetDefinition, WidgetDefinitionDTO, CreateWidgetDefinitionDTO, UpdateWidgetDefinitionDTO>
+    {
+    }
+}
