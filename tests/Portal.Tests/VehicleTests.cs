@@ -12,7 +12,7 @@ public class VehicleTests(PortalFactory factory)
         await factory.AddEmployees(101);
         var client = factory.ClientFor(101);
 
-        var van = await client.PostJson("/api/vehicles", new { name = "Van 101", licensePlate = "51A-10101", seats = 16 });
+        var van = await client.PostJson("/api/vehicles", new { name = "Van 101", licensePlate = "51A-10101", seats = 16, status = VehicleStatus.UnderMaintenance });
         var sedan = await client.PostJson("/api/vehicles", new { name = "Sedan 101", licensePlate = "51A-10102", seats = 4 });
         Assert.Equal("51A-10101", van.GetProperty("mainId").GetString());
 
@@ -30,6 +30,7 @@ public class VehicleTests(PortalFactory factory)
         Assert.Equal("Van 101", read.GetProperty("name").GetString());
         Assert.Equal("51A-10101", read.GetProperty("mainId").GetString());
         Assert.Equal(12, read.GetProperty("seats").GetInt32());
+        Assert.Equal((int)VehicleStatus.UnderMaintenance, read.GetProperty("status").GetInt32());
 
         Assert.Equal(HttpStatusCode.NoContent, (await client.DeleteAsync($"/api/vehicles/{id}")).StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync($"/api/vehicles/{id}")).StatusCode);

@@ -56,6 +56,10 @@ public class ApplicationDbContext(DbContextOptions<ApplicationDbContext> options
             b.HasOne(x => x.Driver).WithMany().HasForeignKey(x => x.DriverId).OnDelete(DeleteBehavior.NoAction);
         });
 
+        // The create and update shapes let these be left out.
+        modelBuilder.Entity<Asset>().Property(a => a.Description).IsRequired(false);
+        modelBuilder.Entity<Asset>().Property(a => a.SerialNumber).IsRequired(false);
+        modelBuilder.Entity<AssetCategory>().Property(c => c.Description).IsRequired(false);
         modelBuilder.Entity<MeetingRoomAsset>().HasKey(x => new { x.MeetingRoomId, x.AssetId });
 
         modelBuilder.Entity<UserDashboard>().OwnsMany(d => d.Widgets);
