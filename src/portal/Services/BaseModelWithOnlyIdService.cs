@@ -59,7 +59,6 @@ public class BaseModelWithOnlyIdService<TModel, TReadDTO, TCreateDTO, TUpdateDTO
         // DTOs, not in the database query.
         List<TModel> entities = await _dbSet.ToListAsync();
         IQueryable<TReadDTO> mappedEntities = _mapper.Map<IEnumerable<TReadDTO>>(entities).AsQueryable();
-        mappedEntities = mappedEntities.ApplyBaseFilterOnlyIdDTO(filter);
         PagedResponse<TReadDTO> paginatedEntities = await mappedEntities.ApplyPaginationAsync(filter);
         return paginatedEntities;
     }
