@@ -29,8 +29,16 @@ public class WidgetOverviewController : ControllerBase
     [HttpPost("/api/dashboard/update-widget-configuration")]
      public async Task<ActionResult<WidgetConfiguation>> UpdateWidgetConfiguration(string userId,WidgetType type1,WidgetType type2,WidgetType type3,WidgetType type4)
     {
-        var response = await _dashboardServices.UpdateWidgetConfiguation(userId,type1,type2,type3,type4);
-        return Ok(response);
+        try
+        {
+            var response = await _dashboardServices.UpdateWidgetConfiguation(userId,type1,type2,type3,type4);
+            return Ok(response);
+        }
+        catch (ArgumentException ex)
+        {
+            // A repeated widget type is the caller's mistake.
+            return BadRequest(new { message = ex.Message });
+        }
     }
 
 }
