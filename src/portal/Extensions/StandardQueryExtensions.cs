@@ -21,7 +21,7 @@ public static class StandardQueryExtensions
             return query;
 
         Console.WriteLine("Applying standard query extensions...");
-        Console.WriteLine($"Filter SortBy: {filter.CreatedTo}, SortDesc: {filter.CreatedFrom}");
+        Console.WriteLine($"Filter SortBy: {filter.SortBy}, SortDesc: {filter.SortDesc}");
 
         // Apply filtering first
         query = query.ApplyGenericFiltering(filter);
