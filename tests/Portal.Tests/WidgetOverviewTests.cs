@@ -13,8 +13,11 @@ public class WidgetOverviewTests(PortalFactory factory)
 
     private Task<JsonElement> Overview(HttpClient client, WidgetType type) => client.GetJson($"{Url}/get-widgets?type={(int)type}");
 
+    /// <summary>
+    /// The ids of this class's employees (6xx) in a list, other tests' rows left aside.
+    /// </summary>
     private static IEnumerable<int> Ids(JsonElement list, string idName = "employeesId") =>
-        list.EnumerateArray().Select(e => e.GetProperty(idName).GetInt32());
+        list.EnumerateArray().Select(e => e.GetProperty(idName).GetInt32()).Where(id => id is >= 600 and < 700);
 
     /// <summary>
     /// hour o'clock on the server's local day, shifted by days, as the overview's working-hours window reads it.
@@ -101,7 +104,7 @@ public class WidgetOverviewTests(PortalFactory factory)
         Assert.Equal(new[] { 621, 622 }, Ids(employees.GetProperty("officialEmployeesList")).Order());
         Assert.Equal(new[] { 622 }, Ids(employees.GetProperty("probationaryEmployeesList")));
         Assert.Equal(new[] { 623, 624 }, Ids(employees.GetProperty("employeesOnLeaveList")).Order());
-        Assert.Equal("Last622 Mid First622", employees.GetProperty("probationaryEmployeesList")[0].GetProperty("fullName").GetString());
+        Assert.Equal("Last622 Mid First622", employees.GetProperty("probationaryEmployeesList").EnumerateArray().Single(e => e.GetProperty("employeesId").GetInt32() == 622).GetProperty("fullName").GetString());
 
         var leaves = (await Overview(client, WidgetType.HRMLeavingDetail)).GetProperty("data");
         Assert.Equal((1, 2, 1), (leaves.GetProperty("yesterdayLeaveRequests").GetInt32(), leaves.GetProperty("todayLeaveRequests").GetInt32(), leaves.GetProperty("tomorrowLeaveRequests").GetInt32()));

@@ -81,6 +81,7 @@ public class WidgetTests(PortalFactory factory)
         await Definitions(Def("leave-request"), Def("course"));
         var today = DateTime.Today;
         var at = (int day, int hour) => new DateTimeOffset(today.AddDays(day).AddHours(hour), TimeSpan.Zero);
+        var otherDay = today.Day > 1 ? 1 - today.Day : 1; // another day of this month
         await factory.WithDb(async db =>
         {
             await db.GatePassWorkflows.ExecuteDeleteAsync();
@@ -89,8 +90,8 @@ public class WidgetTests(PortalFactory factory)
             db.GatePassWorkflows.AddRange(
                 Pass("GP-TODAY", GeneralWorkflowStatusType.Approved, at(0, 8), at(0, 10)),
                 Pass("GP-LONG", GeneralWorkflowStatusType.Pending, at(0, 8), at(8, 10)),
-                Pass("GP-DRAFT", GeneralWorkflowStatusType.Draft, at(0, -today.Day + 2), at(0, -today.Day + 3)),
-                Pass("GP-REJECTED", GeneralWorkflowStatusType.Rejected, at(0, -today.Day + 2), at(0, -today.Day + 3)),
+                Pass("GP-DRAFT", GeneralWorkflowStatusType.Draft, at(otherDay, 2), at(otherDay, 3)),
+                Pass("GP-REJECTED", GeneralWorkflowStatusType.Rejected, at(otherDay, 2), at(otherDay, 3)),
                 Pass("GP-LAST-YEAR", GeneralWorkflowStatusType.Approved, at(-400, 8), at(-400, 9)));
             var created = new InternalCourse { Name = "Created course", Status = CourseStatus.Published };
             var joined = new InternalCourse { Name = "Joined course", Status = CourseStatus.Draft };
