@@ -62,6 +62,11 @@ public class BookVehicleTests(PortalFactory factory)
             updated.GetProperty("departureLocation").GetString(), updated.GetProperty("reason").GetString()));
         Assert.Equal(Day(2, 8), updated.GetProperty("startDate").GetDateTime().ToUniversalTime());
         Assert.Equal(new[] { 403 }, updated.GetProperty("employeeIds").EnumerateArray().Select(e => e.GetInt32()));
+        var read = await client.GetJson($"{Url}/{Id(created)}");
+        Assert.Equal(("Mr. Guest", "Car 60A-401", "Last401 Mid First401", "Last403 Mid First403"), (read.GetProperty("guests")[0].GetString(),
+            read.GetProperty("vehicleName").GetString(), read.GetProperty("registrantUserName").GetString(), read.GetProperty("employeeNames")[0].GetString()));
+        var guests = await (await client.PutAsJsonAsync($"{Url}/{Id(created)}", new { guests = new[] { "Ms. New" } })).Read();
+        Assert.Equal(new[] { "Ms. New" }, guests.GetProperty("guests").EnumerateArray().Select(g => g.GetString()));
 
         Assert.Equal(HttpStatusCode.NoContent, (await client.DeleteAsync($"{Url}/{Id(created)}")).StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync($"{Url}/{Id(created)}")).StatusCode);
@@ -118,6 +123,7 @@ public class BookVehicleTests(PortalFactory factory)
         var approved = await client.GetJson($"{Url}/{booking}");
         Assert.Equal(((int)BookVehicleStatus.Approved, 423, Hr, "ok"), (approved.GetProperty("status").GetInt32(),
             approved.GetProperty("driverId").GetInt32(), approved.GetProperty("approvedById").GetInt32(), approved.GetProperty("approveNote").GetString()));
+        Assert.Equal(("Last423 Mid First423", $"Last{Hr} Mid First{Hr}"), (approved.GetProperty("driverName").GetString(), approved.GetProperty("approvedByName").GetString()));
         Assert.Equal((HttpStatusCode.BadRequest, "Chỉ được sửa khi đang chờ phê duyệt."),
             await Refusal(await client.PutAsJsonAsync($"{Url}/{booking}", new { note = "late" })));
         Assert.Equal(HttpStatusCode.BadRequest, (await hr.PutAsJsonAsync($"{Url}/{booking}/approve", new { driverId = 423 })).StatusCode);

@@ -24,9 +24,10 @@ namespace portal.Mappings
                 .ForMember(dest => dest.BookVehicleEmployees, opt => opt.Ignore());
 
             // Null fields are skipped, so a partial update keeps the rest; the service replaces the
-            // passengers itself.
+            // passengers and the guests itself.
             CreateMap<BookVehicleUpdateDTO, BookVehicle>()
                 .ForMember(dest => dest.BookVehicleEmployees, opt => opt.Ignore())
+                .ForMember(dest => dest.Guests, opt => opt.Ignore())
                 .ForAllMembers(opt => opt.Condition((src, dest, srcMember) => srcMember != null));
         }
     }

@@ -94,6 +94,12 @@ namespace portal.Services
         // -------------------
         // Override CRUD
         // -------------------
+        public override async Task<BookVehicleDTO> GetByIdAsync(int id)
+        {
+            var booking = await BaseGraph().FirstOrDefaultAsync(b => b.Id == id);
+            return booking is null ? default! : _mapper.Map<BookVehicleDTO>(booking);
+        }
+
         public override async Task<BookVehicleDTO> CreateAsync(BookVehicleCreateDTO dto)
         {
             _logger.LogInformation(
