@@ -67,15 +67,11 @@ public class AssetService : BaseService<Asset, AssetDTO, AssetCreateDTO, AssetUp
         return await GetByIdAsync(entity.Id);
     }
 
-    public override async Task<AssetDTO> UpdateAsync(int id, AssetUpdateDTO dto)
-    {
-        var asset = await _dbSet.FindAsync(id);
-        if (asset is null) return default!;
-
-        _mapper.Map(dto, asset);
-        await _context.SaveChangesAsync();
-        return await GetByIdAsync(id);
-    }
+    /// <summary>
+    /// The base update, answered through the graph so the category and meeting rooms show.
+    /// </summary>
+    public override async Task<AssetDTO> UpdateAsync(int id, AssetUpdateDTO dto) =>
+        await base.UpdateAsync(id, dto) is null ? default! : await GetByIdAsync(id);
 
     /// <summary>
     /// Busy when a booking that is not cancelled, of a meeting room that holds the asset, overlaps
