@@ -114,6 +114,7 @@ public class BookVehicleTests(PortalFactory factory)
         Assert.Equal((HttpStatusCode.BadRequest, "Chỉ HR mới được từ chối."),
             await Refusal(await other.PutAsJsonAsync($"{Url}/{booking}/reject", new { })));
         Assert.Equal(HttpStatusCode.Forbidden, (await factory.ClientFor(Hr).PutAsJsonAsync($"{Url}/{booking}/reject", new { })).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await factory.ClientFor(Hr).PutAsJsonAsync($"{Url}/{booking}/approve", new { driverId = 423 })).StatusCode);
         Assert.Equal((HttpStatusCode.BadRequest, "Phải chọn tài xế hoặc nhập tên tài xế khác."),
             await Refusal(await hr.PutAsJsonAsync($"{Url}/{booking}/approve", new { driverId = 0 })));
         Assert.Equal((HttpStatusCode.BadRequest, "Chỉ người tạo mới được hủy."),

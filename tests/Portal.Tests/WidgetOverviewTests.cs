@@ -36,14 +36,16 @@ public class WidgetOverviewTests(PortalFactory factory)
         Assert.Equal(((int)WidgetType.BookVehicle, "Book Vehicle Overview"), (vehicles.GetProperty("type").GetInt32(), vehicles.GetProperty("title").GetString()));
         Assert.Contains("Truck 601", vehicles.GetProperty("data").GetProperty("usingVehicles").EnumerateArray().Select(v => v.GetProperty("name").GetString()));
 
-        var created = await client.GetJson($"{Url}/get-widget-configuration?userId=u601");
+        var created = await client.GetJson($"{Url}/get-widget-configuration?userId=601");
         Assert.Equal(new[] { 1, 2, 3, 4 }, new[] { "type1", "type2", "type3", "type4" }.Select(t => created.GetProperty(t).GetInt32()));
-        Assert.Equal(created.GetProperty("id").GetInt32(), (await client.GetJson($"{Url}/get-widget-configuration?userId=u601")).GetProperty("id").GetInt32());
+        Assert.Equal(created.GetProperty("id").GetInt32(), (await client.GetJson($"{Url}/get-widget-configuration?userId=601")).GetProperty("id").GetInt32());
 
-        var updated = await client.PostJson($"{Url}/update-widget-configuration?userId=u601&type1=6&type2=5&type3=0&type4=0", new { });
+        var updated = await client.PostJson($"{Url}/update-widget-configuration?userId=601&type1=6&type2=5&type3=0&type4=0", new { });
         Assert.Equal((created.GetProperty("id").GetInt32(), 6, 5, 0), (updated.GetProperty("id").GetInt32(),
             updated.GetProperty("type1").GetInt32(), updated.GetProperty("type2").GetInt32(), updated.GetProperty("type4").GetInt32()));
-        Assert.Equal(6, (await client.GetJson($"{Url}/get-widget-configuration?userId=u601")).GetProperty("type1").GetInt32());
+        Assert.Equal(6, (await client.GetJson($"{Url}/get-widget-configuration?userId=601")).GetProperty("type1").GetInt32());
+        Assert.Equal(HttpStatusCode.Forbidden, (await factory.ClientFor(602).PostAsync($"{Url}/update-widget-configuration?userId=601&type1=1&type2=0&type3=0&type4=0", null)).StatusCode);
+        Assert.Equal(6, (await client.GetJson($"{Url}/get-widget-configuration?userId=601")).GetProperty("type1").GetInt32());
     }
 
     [Fact]
@@ -52,13 +54,13 @@ public class WidgetOverviewTests(PortalFactory factory)
         await factory.AddEmployees(611);
         var client = factory.ClientFor(611);
 
-        var repeated = await client.PostAsync($"{Url}/update-widget-configuration?userId=u611&type1=2&type2=3&type3=2&type4=0", null);
+        var repeated = await client.PostAsync($"{Url}/update-widget-configuration?userId=611&type1=2&type2=3&type3=2&type4=0", null);
         Assert.Equal(HttpStatusCode.BadRequest, repeated.StatusCode);
         Assert.Equal("Widget types must be unique except 'None'.", (await repeated.Read()).GetProperty("message").GetString());
 
-        var created = await client.PostJson($"{Url}/update-widget-configuration?userId=u611&type1=0&type2=3&type3=0&type4=0", new { });
+        var created = await client.PostJson($"{Url}/update-widget-configuration?userId=611&type1=0&type2=3&type3=0&type4=0", new { });
         Assert.Equal((0, 3), (created.GetProperty("type1").GetInt32(), created.GetProperty("type2").GetInt32()));
-        Assert.Equal(3, (await client.GetJson($"{Url}/get-widget-configuration?userId=u611")).GetProperty("type2").GetInt32());
+        Assert.Equal(3, (await client.GetJson($"{Url}/get-widget-configuration?userId=611")).GetProperty("type2").GetInt32());
     }
 
     [Fact]

@@ -107,6 +107,17 @@ public class WidgetTests(PortalFactory factory)
         Assert.Equal(new[] { "1", "2", "25.0%" }, gatePass.GetProperty("summary").GetProperty("items").EnumerateArray().Select(i => i.GetProperty("value").GetString()));
         Assert.Equal(new[] { "GP-TODAY", "GP-LONG" }, Items(gatePass.GetProperty("sections")[0]).Order().Reverse());
         Assert.Equal(new[] { "GP-LONG" }, Items(gatePass.GetProperty("sections")[1]));
+        var nextWeek = 9 - (int)today.DayOfWeek; // the Tuesday after this week's Sunday
+        await factory.WithDb(async db =>
+        {
+            db.GatePassWorkflows.AddRange(
+                new GatePassWorkflow { MainId = "GP-NEXT-WEEK", GatePassStartTime = at(nextWeek, 8), GatePassEndTime = at(nextWeek, 10), SenderId = 521 },
+                new GatePassWorkflow { MainId = "GP-OTHER", GatePassStartTime = at(0, 8), GatePassEndTime = at(nextWeek, 10), SenderId = 522 });
+            await db.SaveChangesAsync();
+        });
+        gatePass = (await client.GetJson("/api/widgets/leave-request"))[0];
+        Assert.Equal(new[] { "GP-TODAY", "GP-LONG" }, Items(gatePass.GetProperty("sections")[0]).Order().Reverse());
+        Assert.Equal(new[] { "GP-LONG", "GP-NEXT-WEEK" }, Items(gatePass.GetProperty("sections")[1]));
 
         var course = (await client.GetJson("/api/widgets/course"))[0];
         Assert.Equal(new[] { "Created course" }, Items(course.GetProperty("sections")[0]));
@@ -138,8 +149,12 @@ public class WidgetTests(PortalFactory factory)
         await client.PostJson("/api/dashboard/reset", new { });
         Assert.Equal(Layout(first), Layout(await client.GetJson("/api/dashboard/layout")));
 
-        await client.PostJson("/api/dashboard/layout/532", new { widgets = new[] { new { widgetKey = "news", columnIndex = 3, order = 1 } } });
-        Assert.Contains(("news", 3, 1), Layout(await factory.ClientFor(532).GetJson("/api/dashboard/layout")));
+        var forOne = new { widgets = new[] { new { widgetKey = "news", columnIndex = 3, order = 1 } } };
+        Assert.Equal(HttpStatusCode.Forbidden, (await client.PostAsJsonAsync("/api/dashboard/layout/532", forOne)).StatusCode);
+        Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsJsonAsync("/api/dashboard/layout/531", new { })).StatusCode);
+        await client.PostJson("/api/dashboard/layout/531", forOne);
+        Assert.Contains(("news", 3, 1), Layout(await client.GetJson("/api/dashboard/layout")));
+        Assert.DoesNotContain(("news", 3, 1), Layout(await factory.ClientFor(532).GetJson("/api/dashboard/layout")));
     }
 
     [Fact]

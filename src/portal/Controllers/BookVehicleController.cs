@@ -55,6 +55,7 @@ namespace portal.Controllers
             return Ok(result);
         }
         [HttpPut("{bookingId}/approve")]
+        [AuthorizeControllerPolicy("bookvehicles.assign.all")]
         public async Task<IActionResult> Approve(int bookingId, [FromBody] ApproveRideDTO dto)
         {
             try
@@ -65,13 +66,13 @@ namespace portal.Controllers
                 if (dto.DriverId.HasValue && !string.IsNullOrWhiteSpace(dto.ExternalDriverName))
                     return BadRequest("Chỉ chọn 1: DriverId hoặc ExternalDriverName.");
 
+                await _service.ApproveAsync(bookingId, dto);
+                return Ok();
             }
             catch (BusinessException ex)
             {
                 return BadRequest(new { message = ex.Message });
             }
-            await _service.ApproveAsync(bookingId, dto);
-            return Ok();
         }
 
         [HttpPut("{id}/reject")]

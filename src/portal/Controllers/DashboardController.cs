@@ -43,6 +43,15 @@ namespace portal.Controllers
         [HttpPost("layout/{userId}")]
         public async Task<IActionResult> SaveLayoutForUser(int userId, [FromBody] CreateOrUpdateDashboardDTO dto)
         {
+            if (userId != _currentUser.EmployeeId)
+            {
+                return Forbid();
+            }
+            if (dto?.Widgets == null || dto.Widgets.Count == 0)
+            {
+                return BadRequest("Layout data is missing or invalid.");
+            }
+
             await _dashboardService.SaveUserDashboardAsync(userId, dto.Widgets);
             return Ok(new { success = true });
         }

@@ -1,3 +1,4 @@
+using System.Security.Claims;
 using Microsoft.AspNetCore.Mvc;
 using portal.Enums;
 using portal.Models;
@@ -29,6 +30,10 @@ public class WidgetOverviewController : ControllerBase
     [HttpPost("/api/dashboard/update-widget-configuration")]
      public async Task<ActionResult<WidgetConfiguation>> UpdateWidgetConfiguration(string userId,WidgetType type1,WidgetType type2,WidgetType type3,WidgetType type4)
     {
+        if (userId != User.FindFirst(ClaimTypes.NameIdentifier)?.Value)
+        {
+            return Forbid();
+        }
         try
         {
             var response = await _dashboardServices.UpdateWidgetConfiguation(userId,type1,type2,type3,type4);

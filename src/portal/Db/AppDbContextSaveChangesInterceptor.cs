@@ -46,6 +46,7 @@ public class AppDbContextSaveChangesInterceptor : SaveChangesInterceptor
         DbContextEventData eventData, 
         InterceptionResult<int> result)
     {
+        SetLifeCycleDefaults(eventData.Context);
         SetAuditFields(eventData.Context);
         return base.SavingChanges(eventData, result);
     }
@@ -55,6 +56,7 @@ public class AppDbContextSaveChangesInterceptor : SaveChangesInterceptor
         InterceptionResult<int> result, 
         CancellationToken cancellationToken = default)
     {
+        SetLifeCycleDefaults(eventData.Context);
         SetAuditFields(eventData.Context);
         return base.SavingChangesAsync(eventData, result, cancellationToken);
     }

@@ -33,6 +33,8 @@ namespace portal.Extensions
 
             // Executar query paginada
             var data = await query
+                .Skip(skip)
+                .Take(take)
                 .ToListAsync(cancellationToken);
 
             // Calcular metadados

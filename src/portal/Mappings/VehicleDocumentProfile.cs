@@ -6,10 +6,10 @@ namespace portal.Mappings;
 
 public class VehicleDocumentProfile : BaseModelWithOnlyIdProfile<VehicleDocument, VehicleDocumentDTO, VehicleDocumentCreateDTO, VehicleDocumentUpdateDTO> {
 	public VehicleDocumentProfile() : base() {
-		// Only the entity-to-DTO map and the update map are declared here; other maps come from
+		// The entity-to-DTO, update and create maps are declared here; the reverse map comes from
 		// the base profile.
 		CreateMap<VehicleDocument, VehicleDocumentDTO>();
 		CreateMap<VehicleDocumentUpdateDTO, VehicleDocument>();
-		CreateMap<VehicleDocumentUpdateDTO, VehicleDocument>();
+		CreateMap<VehicleDocumentCreateDTO, VehicleDocument>();
 	}
 }

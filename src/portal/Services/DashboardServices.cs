@@ -191,12 +191,12 @@ namespace portal.Services
                 // Compares UTC calendar dates, so "today" follows the UTC day rather than the
                 // local day.
                 var TodayTotalBookings = await _ctx.BookMeetingRooms.Where(bmr => bmr.StartUtc.Date == DateTimeOffset.UtcNow.Date).CountAsync();
-                var OngoingBookings = await _ctx.BookMeetingRooms.Where(bmr => bmr.StartUtc <= DateTimeOffset.UtcNow && bmr.EndUtc >= DateTimeOffset.UtcNow).CountAsync();
+                var ongoing = _ctx.BookMeetingRooms.Where(bmr => bmr.Status != BookMeetingRoomStatus.Cancelled && bmr.StartUtc <= DateTimeOffset.UtcNow && bmr.EndUtc >= DateTimeOffset.UtcNow);
+                var OngoingBookings = await ongoing.CountAsync();
                 var UpcomingBookings = await _ctx.BookMeetingRooms.Where(bmr => bmr.StartUtc > DateTimeOffset.UtcNow).CountAsync();
                 var CancelledBookings = await _ctx.BookMeetingRooms.Where(bmr => bmr.Status == BookMeetingRoomStatus.Cancelled).CountAsync();
-                // Subtracts every ongoing booking, so two overlapping bookings of one room count
-                // it twice, and the result can drop below zero.
-                var AvaibleRooms = rooms.Count - OngoingBookings;
+                // A room in use by several ongoing bookings counts once.
+                var AvaibleRooms = rooms.Count - await ongoing.Select(bmr => bmr.RoomId).Distinct().CountAsync();
 
                 // Returns the five bookings with the latest start, which can include future and
                 // cancelled bookings.

@@ -6,7 +6,7 @@ using portal.Models;
 namespace portal.Services
 {
     /// <summary>
-    /// Counts and lists are computed in memory over every loaded gate-pass workflow.
+    /// Counts and lists are computed in memory over the user's loaded gate-pass workflows.
     /// </summary>
     public class GatePassWidgetProvider(ApplicationDbContext db, ICurrentUserContext current) : IWidgetProvider
     {
@@ -37,6 +37,7 @@ namespace portal.Services
             var employeeId = ctx.EmployeeId ?? _current.EmployeeId;
 
             var allWorkflows = await _db.GatePassWorkflows
+                .Where(x => x.SenderId == employeeId)
                 .Include(x => x.GatePassNodes)
                 .ToListAsync();
 
@@ -72,10 +73,9 @@ namespace portal.Services
                 w.GatePassStartTime <= today.ToDateTime(TimeOnly.MaxValue) &&
                 w.GatePassEndTime >= today.ToDateTime(TimeOnly.MinValue)
                 ).OrderBy(w => w.GatePassStartTime).ToList();
-            // Keeps passes that start by the end of this week and end on or after the start of
-            // next week.
+            // Keeps passes whose range touches any moment of next week.
             var seven_day_workflows = allWorkflows.Where(w =>
-                w.GatePassStartTime <= endOfThisWeek.ToDateTime(TimeOnly.MaxValue) &&
+                w.GatePassStartTime <= endOfNextWeek.ToDateTime(TimeOnly.MaxValue) &&
                 w.GatePassEndTime >= startOfNextWeek.ToDateTime(TimeOnly.MinValue)
                 ).OrderBy(w => w.GatePassStartTime).ToList();
 
