@@ -102,7 +102,7 @@ public class VendorUpdateDTO : BaseModelUpdateDTO
     public bool? IsSubcontractor { get; set; }
     public bool? IsConsultant { get; set; }
     public bool? IsSupplier { get; set; }
-    public bool? IsContractor { get; set; } = false;
+    public bool? IsContractor { get; set; }
 
     public List<VendorContactPersonalUpdateDTO>? Contacts { get; set; }
 }

@@ -7,7 +7,7 @@ namespace portal.Extensions
 {
     public static class QuizExtensions
     {
-        private static readonly Random _rng = new();
+        private static readonly Random _rng = Random.Shared;
 
         public static IEnumerable<QuizQuestionDTO> GetShuffledQuestions(this CourseQuizDTO quiz)
         {

@@ -234,7 +234,8 @@ namespace portal.Helpers
                     },
                     new DW.DocProperties
                     {
-                        Id = 1U,
+                        // Above every id in the document, and one more per image part added.
+                        Id = (uint)mainPart.ImageParts.Count() + mainPart.Document.Descendants<DW.DocProperties>().Select(d => d.Id?.Value ?? 0U).DefaultIfEmpty(0U).Max(),
                         Name = imageName
                     },
                     new DW.NonVisualGraphicFrameDrawingProperties(

@@ -288,7 +288,8 @@ namespace portal.Helpers
                         RightEdge = 0L,
                         BottomEdge = 0L
                     },
-                    new DocumentFormat.OpenXml.Drawing.Wordprocessing.DocProperties { Id = 1U, Name = imageName },
+                    // Each drawing takes an id above every one in the document and one more per image part added.
+                    new DocumentFormat.OpenXml.Drawing.Wordprocessing.DocProperties { Id = (uint)mainPart.ImageParts.Count() + mainPart.Document.Descendants<DocumentFormat.OpenXml.Drawing.Wordprocessing.DocProperties>().Select(d => d.Id?.Value ?? 0U).DefaultIfEmpty(0U).Max(), Name = imageName },
                     new DocumentFormat.OpenXml.Drawing.Wordprocessing.NonVisualGraphicFrameDrawingProperties(
                         new A.GraphicFrameLocks { NoChangeAspect = true }
                     ),

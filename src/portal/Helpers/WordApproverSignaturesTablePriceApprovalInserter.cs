@@ -293,7 +293,8 @@ namespace portal.Helpers
                     },
                     new DocumentFormat.OpenXml.Drawing.Wordprocessing.DocProperties
                     {
-                        Id = (UInt32Value)1U,
+                        // Above every id in the document, and one more per image part added.
+                        Id = (uint)mainPart.ImageParts.Count() + mainPart.Document.Descendants<DocumentFormat.OpenXml.Drawing.Wordprocessing.DocProperties>().Select(d => d.Id?.Value ?? 0U).DefaultIfEmpty(0U).Max(),
                         Name = imageName
                     },
                     new DocumentFormat.OpenXml.Drawing.Wordprocessing.NonVisualGraphicFrameDrawingProperties(

@@ -37,8 +37,8 @@ namespace portal.Models
         /// </summary>
         public List<int> BySetPos { get; set; } = [];
         /// <summary>
-        /// Monday matches the column default. Sunday acts as the EF sentinel, see the
-        /// configuration.
+        /// Monday matches the column default and is the EF sentinel, so an explicit Sunday is
+        /// stored; see the configuration.
         /// </summary>
         public DayOfWeek WeekStart { get; set; } = System.DayOfWeek.Monday;
     }

@@ -86,7 +86,7 @@ public class AdvanceRequestWorkflowService : BaseWorkflowService<AdvanceRequestW
         var steps = new List<(string, AdvanceRequestWorkflowStepType, GeneralWorkflowStatusType, List<WorkflowNodeParticipant>)>
         {
             ("Tạo đề nghị tạm ứng", AdvanceRequestWorkflowStepType.CreateForm, GeneralWorkflowStatusType.Approved, []),
-            ("GĐ. Khối", AdvanceRequestWorkflowStepType.ExecutiveApproval, GeneralWorkflowStatusType.Pending, []),
+            ("GĐ. Khối", AdvanceRequestWorkflowStepType.SupervisorApproval, GeneralWorkflowStatusType.Pending, []),
             ("Kế toán ký nháy", AdvanceRequestWorkflowStepType.AccountantApproval, GeneralWorkflowStatusType.Pending, []),
             ("Kế toán trưởng ký", AdvanceRequestWorkflowStepType.ChiefOfAccountantApproval, GeneralWorkflowStatusType.Pending, []),
             ("Ban Giám đốc ký", AdvanceRequestWorkflowStepType.ExecutiveApproval, GeneralWorkflowStatusType.Pending, [])
@@ -155,10 +155,12 @@ public class AdvanceRequestWorkflowService : BaseWorkflowService<AdvanceRequestW
         }
 
         _context.WorkflowNodeParticipants.AddRange(nodeParticipants);
-        // Only the first two nodes get participant lists in memory. The other nodes keep the empty
-        // lists from steps, so the returned DTOs show participants only on these two.
+        // Only the first three nodes get participant lists in memory, each with its own participant.
+        // The other nodes keep the empty lists from steps, so the returned DTOs show participants
+        // only on these three.
         nodes[0].WorkflowNodeParticipants = new List<WorkflowNodeParticipant> { nodeParticipants[0] };
-        nodes[1].WorkflowNodeParticipants = new List<WorkflowNodeParticipant> { nodeParticipants[1], nodeParticipants[2] };
+        nodes[1].WorkflowNodeParticipants = new List<WorkflowNodeParticipant> { nodeParticipants[1] };
+        nodes[2].WorkflowNodeParticipants = new List<WorkflowNodeParticipant> { nodeParticipants[2] };
 
         // Holds the employee Ids of the first three participant rows, in list order.
         workflow.ParticipantIds = [nodeParticipants[0].EmployeeId, nodeParticipants[1].EmployeeId, nodeParticipants[2].EmployeeId];
@@ -570,6 +572,8 @@ public class AdvanceRequestWorkflowService : BaseWorkflowService<AdvanceRequestW
             // Each insert returns a new stream, so tempMs has to be reassigned after every call.
             tempMs = await WordImageInserter.InsertImageAtBookmarkAsync(tempMs, "empSignatureSign", employeeSignature);
             tempMs = await WordImageInserter.InsertImageAtBookmarkAsync(tempMs, "supervisorSignatureSign", supervisorSignature);
+            if (costControlSignature.Length > 0)
+                tempMs = await WordImageInserter.InsertImageAtBookmarkAsync(tempMs, "costControlSignatureSign", costControlSignature);
             tempMs = await WordImageInserter.InsertImageAtBookmarkAsync(tempMs, "accSignatureSign", chiefAccountantSignature);
             tempMs = await WordImageInserter.InsertImageAtBookmarkAsync(tempMs, "gdSignatureSign", executiveSignature);
             

@@ -104,7 +104,7 @@ namespace portal.Services
             }
             if (node.NodeApprovalLogic == WorkflowNodeApprovalLogic.Everyone)
             {
-                approveNode = participants.All(p => p.ApprovalStatus == ApprovalStatusType.Approved);
+                approveNode = participants.Where(p => p.RaciRole != WorkflowParticipantRoleType.Informed).All(p => p.ApprovalStatus == ApprovalStatusType.Approved);
             }
 
             if (approveNode)
@@ -136,11 +136,11 @@ namespace portal.Services
                 ApprovedAt = DateTime.UtcNow,
                 TriggeredBy = participant.Employee.MainId.ToString()
             };
+            await _context.SaveChangesAsync();
+
             BackgroundJob.Enqueue<WorkflowEventHandler>(
                 handler => handler.HandleApproval(@event)
             );
-
-            await _context.SaveChangesAsync();
 
             return true;
         }
@@ -185,6 +185,11 @@ namespace portal.Services
                 throw new InvalidOperationException("Bạn không thể từ chối bước này trước thời gian bắt đầu phê duyệt.");
             }
 
+            if (participant.RaciRole == WorkflowParticipantRoleType.Informed)
+            {
+                throw new InvalidOperationException("Bạn không có quyền từ chối bước này vì bạn chỉ là người được thông báo.");
+            }
+
             _logger.LogError("[ContractApprovalNodeService] Generating reject for workflow {WorkflowId} with template key {TemplateKey}", workflow.Id, TemplateKey);
 
             participant.ApprovalStatus = ApprovalStatusType.Rejected;
@@ -222,11 +227,11 @@ namespace portal.Services
                 TriggeredBy = participant.Employee.MainId.ToString(),
                 Reason = dto.RejectReason
             };
+            await _context.SaveChangesAsync();
+
             BackgroundJob.Enqueue<WorkflowEventHandler>(
                 handler => handler.HandleRejection(@event)
             );
-
-            await _context.SaveChangesAsync();
             return true;
         }
     }

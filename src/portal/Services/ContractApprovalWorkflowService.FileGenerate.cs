@@ -41,7 +41,7 @@ public partial class ContractApprovalWorkflowService
         }
 
         // Load template
-        Stream templateDoc = await _storage.DownloadAsync(templateDocMetadata!.Url);
+        using Stream templateDoc = await _storage.DownloadAsync(templateDocMetadata!.Url);
 
         // Load & convert signatures
         foreach (var signerinfo in signers)
@@ -129,6 +129,7 @@ public partial class ContractApprovalWorkflowService
         stream = returnedStream;
 
         // Save
+        var sizeInBytes = stream.Length;
         var saveUrl = await _storage.UploadAsync(stream, newPublicUrl);
 
         // An empty URL counts as a failed upload. Nothing is written to the database in that case.
@@ -146,7 +147,7 @@ public partial class ContractApprovalWorkflowService
             TemplateKey = null,
             Description = $"Mẫu tờ trình phép của {employee.GetDisplayName()}",
             FileExtension = ".docx",
-            SizeInBytes = templateDoc.Length,
+            SizeInBytes = sizeInBytes,
             Status = DocumentStatusEnum.Approved,
             Version = "1.0",
             Tag = templateDocMetadata.Tag,

@@ -334,6 +334,12 @@ public partial class ContractApprovalWorkflowService : BaseWorkflowService<
             throw new InvalidOperationException("Quy trình đã có tài liệu đính kèm, không cần phải lấy bản vật lý lại.");
         }
 
+        // Only a workflow whose every node is approved gets its document.
+        if (workflow.Status != GeneralWorkflowStatusType.Approved)
+        {
+            throw new InvalidOperationException("Quy trình chưa được phê duyệt hoàn tất, không thể lấy bản vật lý.");
+        }
+
         var employee = await _context.Employees
             .Include(e => e.CompanyInfo)
             .Include(e => e.Signature)
@@ -352,7 +358,7 @@ public partial class ContractApprovalWorkflowService : BaseWorkflowService<
             .ToListAsync();
 
         // The sender's CreateForm participant is always stored as approved, so this check passes
-        // for any generated workflow. The real gate is the approver check below.
+        // for any generated workflow. The real gate is the status check above.
         if (!participants.Any())
         { throw new InvalidOperationException("Quy trình chưa được phê duyệt hoàn tất, không thể lấy bản vật lý."); }
 
@@ -480,8 +486,8 @@ public partial class ContractApprovalWorkflowService : BaseWorkflowService<
                         fileName = $"file-{Guid.NewGuid():N}";
                     }
 
-                    // NAS
-                    var remotePath = $"2_THU_MUC_CHUNG/Ho_So/{DateTime.UtcNow:yyyy}/{fileName}".Replace("\\", "/");
+                    // NAS; the prefix keeps files of the same name apart.
+                    var remotePath = $"2_THU_MUC_CHUNG/Ho_So/{DateTime.UtcNow:yyyy}/{Guid.NewGuid():N}-{fileName}".Replace("\\", "/");
 
                     // Each file is buffered fully in memory because it may be sent twice: once in
                     // the batch and again in the single-file fallback.

@@ -151,9 +151,9 @@ namespace portal.Services
             if (dto.Name != null) entity.Name = dto.Name;
             if (dto.Description != null) entity.Description = dto.Description;
             if (dto.Status.HasValue) entity.Status = dto.Status.Value;
-            entity.CourseTags.Clear();
             if (dto.CourseTagIds != null)
             {
+                entity.CourseTags.Clear();
                 foreach (var tagId in dto.CourseTagIds.Distinct())
                 {
                     entity.CourseTags.Add(new CourseTag
@@ -164,9 +164,9 @@ namespace portal.Services
                 }
             }
 
-            entity.AssignedEmployees.Clear();
             if (dto.AssignedEmployeeIds != null || dto.AssignedGroupIds != null)
             {
+                entity.AssignedEmployees.Clear();
                 var employeeIds = new HashSet<int>();
 
                 if (dto.AssignedGroupIds?.Count > 0)
@@ -422,8 +422,8 @@ namespace portal.Services
 
             var lastSequence = await _context.CourseSections
                 .Where(s => s.CourseId == courseId)
-                .OrderByDescending(s => s.Id)
-                .Select(s => s.Id)
+                .OrderByDescending(s => s.Sequence)
+                .Select(s => s.Sequence)
                 .FirstOrDefaultAsync();
 
             var section = new CourseSection
@@ -778,7 +778,7 @@ namespace portal.Services
                 AttemptNumber = existingAttemptsCount + 1,
                 Answers = [],
                 IsFinalAttempt = existingAttemptsCount == 0,
-                Status = AttemptStatus.Submitted,
+                Status = AttemptStatus.Draft,
                 EndAt = quiz.TimeLimit.HasValue ? DateTime.UtcNow.AddMinutes(quiz.TimeLimit.Value.TotalMinutes) : null,
                 Score = 0
             };
@@ -809,9 +809,9 @@ namespace portal.Services
             var attempt = _context.CourseQuizEmployeeAnswerAttempts
                 .OrderBy(a => a.IsFinalAttempt == true)
                 .Where(a => a.CourseQuizId == quizId && a.EmployeeId == employeeId && a.IsFinalAttempt == true)
-                .Include(a => a.CourseQuiz).ThenInclude(q => q.Questions).ThenInclude(q => q.QuizAnswer)
+                .Include(a => a.CourseQuiz).ThenInclude(q => q.Questions)
                 .Include(a => a.CourseQuiz)
-                .Include(a => a.Answers).ThenInclude(an => an.QuizQuestion).ThenInclude(b => b.QuizAnswer)
+                .Include(a => a.Answers).ThenInclude(an => an.QuizQuestion)
                 .Include(a => a.CourseQuiz.QuizEmployeeAttempts)
                 .Include(a => a.Employee)
                 .LastOrDefault(a => a.IsFinalAttempt);
@@ -932,6 +932,10 @@ namespace portal.Services
                 }
             }
 
+            // The employee's other attempts at this quiz stop being final.
+            await _context.CourseQuizEmployeeAnswerAttempts
+                .Where(a => a.EmployeeId == attempt.EmployeeId && a.CourseQuizId == attempt.CourseQuizId && a.Id != attempt.Id)
+                .ForEachAsync(a => a.IsFinalAttempt = false);
             attempt.IsFinalAttempt = true;
 
             await _context.SaveChangesAsync();
@@ -1026,6 +1030,10 @@ namespace portal.Services
                 }
 
                 attempt.Score = totalScore;
+                // The employee's other attempts at this quiz stop being final.
+                await _context.CourseQuizEmployeeAnswerAttempts
+                    .Where(a => a.EmployeeId == attempt.EmployeeId && a.CourseQuizId == attempt.CourseQuizId && a.Id != attempt.Id)
+                    .ForEachAsync(a => a.IsFinalAttempt = false);
                 attempt.IsFinalAttempt = true;
                 attempt.Status = AttemptStatus.Submitted;
 
@@ -1109,7 +1117,9 @@ namespace portal.Services
             decimal avgScore = totalScore / quizIds.Count;
 
             var courseEmployee = await _context.CourseEmployees
-            .FirstOrDefaultAsync(ce => ce.CourseId == courseId && ce.EmployeeId == employeeId) ?? throw new KeyNotFoundException($"Không tìm thấy CourseEmployee cho Course {courseId} và Employee {employeeId}");
+            .FirstOrDefaultAsync(ce => ce.CourseId == courseId && ce.EmployeeId == employeeId);
+            // An employee not assigned to the course, such as its creator, has no record to update.
+            if (courseEmployee == null) return avgScore;
 
             if (groupedByQuiz.Count() == quizIds.Count)
             {

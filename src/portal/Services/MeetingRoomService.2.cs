@@ -27,14 +27,7 @@ public interface IMeetingRoomService : IBaseService<MeetingRoom, MeetingRoomDTO,
 	Task<IReadOnlyList<MeetingRoomDTO>> FindAvailableRoomsAsync(DateTimeOffset fromUtc, DateTimeOffset toUtc, int? minCapacity = null, IEnumerable<string>? requiredEquipment = null);
 }
 
-public class MeetingRoomService : BaseService<MeetingRoom, MeetingRoomDTO, MeetingRoomCreateDTO, MeetingRoomUpdateDTO>, IMeetingRoomService {
-	public MeetingRoomService(
-		ApplicationDbContext context,
-		IMapper mapper,
-		ILogger<MeetingRoomService> logger
-	) : base(context, mapper, logger) {
-	}
-
+public partial class MeetingRoomService : BaseService<MeetingRoom, MeetingRoomDTO, MeetingRoomCreateDTO, MeetingRoomUpdateDTO>, IMeetingRoomService {
 	public async Task<bool> IsAvailableAsync(int roomId, DateTimeOffset fromUtc, DateTimeOffset toUtc, int? excludeBookingId = null) {
 		// Overlap uses strict bounds, so a booking ending exactly at fromUtc or starting exactly
 		// at toUtc leaves the room free.

@@ -7,7 +7,7 @@ using portal.Models;
 
 namespace portal.Services;
 
-public class MeetingRoomService : BaseService<
+public partial class MeetingRoomService : BaseService<
     MeetingRoom,
     MeetingRoomDTO,
     MeetingRoomCreateDTO,

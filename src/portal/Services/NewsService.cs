@@ -83,8 +83,8 @@ namespace portal.Services
                 throw new ArgumentException("Image url is required");
 
             var ext = Path.GetExtension(dto.Thumbnail.FileName);
-            // The file name is the slug of Title_vi plus the uploaded file's extension.
-            var filename = $"{Utils.ToSlug(dto.Title_vi)}{ext}";
+            // The file name is the slug of Title_vi, a unique suffix and the uploaded file's extension.
+            var filename = $"{Utils.ToSlug(dto.Title_vi)}-{Guid.NewGuid():N}{ext}";
 
             using var fileStream = dto.Thumbnail.OpenReadStream();
 
@@ -146,16 +146,9 @@ namespace portal.Services
 
             if (dto.Thumbnail != null && dto.Thumbnail.Length > 0)
             {
-                if (!string.IsNullOrEmpty(entity.Image_url))
-                {
-                    // A failure to delete the old image is ignored so that the new upload still
-                    // proceeds.
-                    try { await _fileStorage.DeleteAsync(entity.Image_url); } catch { }
-                }
-
                 var ext = Path.GetExtension(dto.Thumbnail.FileName);
-                // The name comes from the updated title.
-                var filename = $"{Utils.ToSlug(dto.Title_vi)}{ext}";
+                // The name comes from the updated title and a unique suffix.
+                var filename = $"{Utils.ToSlug(dto.Title_vi)}-{Guid.NewGuid():N}{ext}";
 
                 using var stream = dto.Thumbnail.OpenReadStream();
                 var path = $"6_KHOI_TAI_CHINH_KE_TOAN/01_MARKETING/05_Tin_Tuc_Bai_Viet/{filename}";
@@ -168,6 +161,13 @@ namespace portal.Services
                 if (string.IsNullOrWhiteSpace(publicShareUrl))
                 {
                     throw new Exception("Failed to create public share link for uploaded file.");
+                }
+
+                if (!string.IsNullOrEmpty(entity.Image_url))
+                {
+                    // The old image goes only once the new one is shared. A failure to delete it
+                    // is ignored.
+                    try { await _fileStorage.DeleteAsync(entity.Image_url); } catch { }
                 }
 
                 entity.Image_url = path;

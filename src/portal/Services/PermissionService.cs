@@ -111,6 +111,7 @@ namespace portal.Services
         {
             // Collect employees through group memberships
             var groupEmployees = await _context.Employees
+                .Include(e => e.Position)
                 .Include(e => e.EmployeeGroups)
                     .ThenInclude(eg => eg.Group)
                         .ThenInclude(g => g.GroupPermissions)

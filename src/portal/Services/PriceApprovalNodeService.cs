@@ -80,7 +80,7 @@ public class PriceApprovalNodeService:BaseNodeService<PriceApprovalNode, PriceAp
 
         if (node.NodeApprovalLogic == WorkflowNodeApprovalLogic.Everyone)
         {
-            isNodeCompleted = participants.All(p => p.ApprovalStatus == ApprovalStatusType.Approved);
+            isNodeCompleted = participants.Where(p => p.RaciRole != WorkflowParticipantRoleType.Informed).All(p => p.ApprovalStatus == ApprovalStatusType.Approved);
         }
 
         if (isNodeCompleted)
@@ -114,9 +114,9 @@ public class PriceApprovalNodeService:BaseNodeService<PriceApprovalNode, PriceAp
             TriggeredBy = participant.Employee.MainId.ToString()
         };
 
-        BackgroundJob.Enqueue<WorkflowEventHandler>(handler => handler.HandleApproval(@event));
-
         await _context.SaveChangesAsync();
+
+        BackgroundJob.Enqueue<WorkflowEventHandler>(handler => handler.HandleApproval(@event));
         return true;
     }
 
@@ -155,6 +155,11 @@ public class PriceApprovalNodeService:BaseNodeService<PriceApprovalNode, PriceAp
             throw new InvalidOperationException("Bạn không thể từ chối bước này trước thời gian bắt đầu phê duyệt.");
         }
 
+        if (participant.RaciRole == WorkflowParticipantRoleType.Informed)
+        {
+            throw new InvalidOperationException("Bạn không có quyền từ chối bước này vì bạn chỉ là người được thông báo.");
+        }
+
         _logger.LogError("[PriceApprovalNodeService] Generating reject for workflow {WorkflowId} with template key {TemplateKey}", workflow.Id, TemplateKey);
 
         participant.ApprovalStatus = ApprovalStatusType.Rejected;
@@ -187,9 +192,9 @@ public class PriceApprovalNodeService:BaseNodeService<PriceApprovalNode, PriceAp
             Reason= dto.RejectReason,
         };
 
-        BackgroundJob.Enqueue<WorkflowEventHandler>(handler => handler.HandleRejection(@event));
-
         await _context.SaveChangesAsync();
+
+        BackgroundJob.Enqueue<WorkflowEventHandler>(handler => handler.HandleRejection(@event));
         return true;
     }    
 

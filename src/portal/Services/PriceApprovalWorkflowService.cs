@@ -270,6 +270,12 @@ public class PriceApprovalWorkflowService : BaseWorkflowService<PriceApprovalWor
             throw new InvalidOperationException("Quy trình đã có tài liệu đính kèm, không cần phải lấy bản vật lý lại.");
         }
 
+        // Only a workflow whose every node is approved gets its document.
+        if (workflow.Status != GeneralWorkflowStatusType.Approved)
+        {
+            throw new InvalidOperationException("Quy trình chưa được phê duyệt hoàn tất, không thể lấy bản vật lý.");
+        }
+
         var employee = await context.Employees
                            .Include(e => e.CompanyInfo)
                            .Include(e => e.Signature)

@@ -77,7 +77,7 @@ namespace portal.Services
             if (node.NodeApprovalLogic == WorkflowNodeApprovalLogic.Someone)
                 nodeApproved = participants.Any(p => p.ApprovalStatus == ApprovalStatusType.Approved);
             if (node.NodeApprovalLogic == WorkflowNodeApprovalLogic.Everyone)
-                nodeApproved = participants.All(p => p.ApprovalStatus == ApprovalStatusType.Approved);
+                nodeApproved = participants.Where(p => p.RaciRole != WorkflowParticipantRoleType.Informed).All(p => p.ApprovalStatus == ApprovalStatusType.Approved);
             if (nodeApproved)
             {
                 node.Status = GeneralWorkflowStatusType.Approved;
@@ -107,9 +107,9 @@ namespace portal.Services
                 TriggeredBy = approver.Employee.MainId.ToString()
             };
 
-            BackgroundJob.Enqueue<WorkflowEventHandler>(handler => handler.HandleApproval(@event));
-
             await _context.SaveChangesAsync();
+
+            BackgroundJob.Enqueue<WorkflowEventHandler>(handler => handler.HandleApproval(@event));
             return true;
         }
 
@@ -145,6 +145,9 @@ namespace portal.Services
             if (approver.ApprovalStartDate > DateTime.UtcNow)
                 throw new InvalidOperationException("Bạn không thể từ chối bước này trước thời gian bắt đầu phê duyệt.");
 
+            if (approver.RaciRole == WorkflowParticipantRoleType.Informed)
+                throw new InvalidOperationException("Bạn không có quyền từ chối bước này vì bạn chỉ là người được thông báo.");
+
             _logger.LogError("[PurchaseOrderNodeService] Generating reject for workflow {WorkflowId} with template key {TemplateKey}", workflow.Id, TemplateKey);
 
             approver.ApprovalStatus = ApprovalStatusType.Rejected;
@@ -175,8 +178,8 @@ namespace portal.Services
                 TriggeredBy = approver.Employee.MainId.ToString(),
                 Reason = dto.RejectReason
             };
-            BackgroundJob.Enqueue<WorkflowEventHandler>(handler => handler.HandleRejection(@event));
             await _context.SaveChangesAsync();
+            BackgroundJob.Enqueue<WorkflowEventHandler>(handler => handler.HandleRejection(@event));
             return true;
         }
     }

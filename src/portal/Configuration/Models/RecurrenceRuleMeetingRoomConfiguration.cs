@@ -39,7 +39,7 @@ namespace portal.Configuration.Models
             builder.Property(r => r.WeekStart)
                 .IsRequired()
                 .HasDefaultValue(System.DayOfWeek.Monday)
-                .HasSentinel(DayOfWeek.Sunday);
+                .HasSentinel(DayOfWeek.Monday);
 
             // ByDay
             builder.Property(r => r.ByDay)

@@ -64,10 +64,10 @@ public class ReimbursementRequestConfiguration : IEntityTypeConfiguration<Reimbu
             .HasForeignKey(x => x.AdvanceSettlementId)
             .OnDelete(DeleteBehavior.Restrict);
 
-        // Classic approach: dependent with FK on this entity
+        // The workflow is the dependent and holds the key, as ReimbursementRequestWorkflowConfiguration declares.
         builder.HasOne(x => x.ReimbursementRequestWorkflow)
             .WithOne(w => w.ReimbursementRequest)
-            .HasForeignKey<ReimbursementRequest>(x => x.ReimbursementRequestWorkflowId)
+            .HasForeignKey<ReimbursementRequestWorkflow>(w => w.ReimbursementRequestId)
             .OnDelete(DeleteBehavior.Restrict);
 
         // Deleting a request deletes its lines.
