@@ -7,7 +7,5 @@ using portal.Db;
 
 namespace portal_sysalor_api.Migrations
 {
-    [DbContext(typeof(ApplicationDbContext))]
-    [Migration("20260108024413_AddApproveNoteRejectReasonToBookVehicle")]
     public partial class AddApproveNoteRejectReasonToBookVehicle : Migration { }
 }

@@ -17,11 +17,5 @@ namespace portal_sysalor_api.Migrations
         {
 
         }
-
-        /// <inheritdoc />
-        protected override void Down(MigrationBuilder migrationBuilder)
-        {
-
-        }
     }
 }

@@ -7,8 +7,6 @@ using portal.Db;
 namespace portal_sysalor_api.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(ApplicationDbContext))]
-    [Migration("20251103034432_Add_WorkflowId_To_ARWNodes")]
     public partial class Add_WorkflowId_To_ARWNodes : Migration
     {
     }

@@ -28,39 +28,11 @@ namespace portal_sysalor_api.Migrations
         /// <inheritdoc />
         protected override void Down(MigrationBuilder migrationBuilder)
         {
-            // Dropped first so the cascading key on WorkflowId is restored below under its earlier
-            // name rather than beside this one.
+            // Only this key goes: FixAR's Down brings back the old link column, its index and key,
+            // and the Dashboard migration's Down the earlier cascading key on WorkflowId.
             migrationBuilder.DropForeignKey(
                 name: "FK_ARWNodes_ARW_WorkflowId",
                 table: "AdvanceRequestWorkflowNodes");
-
-            // Nullable, so existing nodes get null and the column can be added to a filled table.
-            migrationBuilder.AddColumn<int>(
-                name: "AdvanceRequestWorkflowId",
-                table: "AdvanceRequestWorkflowNodes",
-                type: "integer",
-                nullable: true);
-
-            migrationBuilder.CreateIndex(
-                name: "IX_AdvanceRequestWorkflowNodes_AdvanceRequestWorkflowId",
-                table: "AdvanceRequestWorkflowNodes",
-                column: "AdvanceRequestWorkflowId");
-
-            // No onDelete is given, so deleting a workflow does not cascade through this column.
-            migrationBuilder.AddForeignKey(
-                name: "FK_AdvanceRequestWorkflowNodes_AdvanceRequestWorkflows_Advance~",
-                table: "AdvanceRequestWorkflowNodes",
-                column: "AdvanceRequestWorkflowId",
-                principalTable: "AdvanceRequestWorkflows",
-                principalColumn: "Id");
-
-            migrationBuilder.AddForeignKey(
-                name: "FK_AdvanceRequestWorkflowNodes_AdvanceRequestWorkflows_Workflo~",
-                table: "AdvanceRequestWorkflowNodes",
-                column: "WorkflowId",
-                principalTable: "AdvanceRequestWorkflows",
-                principalColumn: "Id",
-                onDelete: ReferentialAction.Cascade);
         }
     }
 }

@@ -182,12 +182,12 @@ namespace portal_sysalor_api.Migrations
                 table: "BookMeetingRoom",
                 newName: "StartMeetingTime");
 
-            // EndUtc is renamed into StartMeetingDate, so any existing end instants end up stored
-            // under that name. EndMeetingTime is then added empty rather than taking them over.
+            // EndUtc goes back to EndMeetingTime, so the end instants keep their meaning.
+            // StartMeetingDate is added again below and filled from StartMeetingTime.
             migrationBuilder.RenameColumn(
                 name: "EndUtc",
                 table: "BookMeetingRoom",
-                newName: "StartMeetingDate");
+                newName: "EndMeetingTime");
 
             // The participant's link to Employees becomes a plain UserId with no foreign key,
             // because FK_..._Employees_RegistrantUserId was dropped above.
@@ -207,15 +207,13 @@ namespace portal_sysalor_api.Migrations
                 oldType: "integer",
                 oldDefaultValue: 1);
 
-            // Existing recurrence rows get an empty string in a jsonb column, which PostgreSQL
-            // does not accept as valid JSON. Adding the column fails on a table that already has
-            // rows unless this default is changed.
+            // Existing recurrence rows get an empty JSON array, which the jsonb column accepts.
             migrationBuilder.AddColumn<string>(
                 name: "Schedules",
                 table: "RecurrenceRuleMeetingRoom",
                 type: "jsonb",
                 nullable: false,
-                defaultValue: "");
+                defaultValue: "[]");
 
             // The column becomes NOT NULL with a default of "". Existing null values have to be
             // covered by that default or the ALTER fails.
@@ -255,14 +253,15 @@ namespace portal_sysalor_api.Migrations
                 oldMaxLength: 500,
                 oldNullable: true);
 
-            // Every existing booking receives the zero DateTimeOffset (0001-01-01 with offset 0)
-            // as its end time, because the end values were moved under StartMeetingDate.
+            // Every existing booking gets its start date back from its start time.
             migrationBuilder.AddColumn<DateTimeOffset>(
-                name: "EndMeetingTime",
+                name: "StartMeetingDate",
                 table: "BookMeetingRoom",
                 type: "timestamp with time zone",
                 nullable: false,
                 defaultValue: new DateTimeOffset(new DateTime(1, 1, 1, 0, 0, 0, 0, DateTimeKind.Unspecified), new TimeSpan(0, 0, 0, 0, 0)));
+
+            migrationBuilder.Sql("UPDATE \"BookMeetingRoom\" SET \"StartMeetingDate\" = \"StartMeetingTime\"");
 
             migrationBuilder.AddColumn<string>(
                 name: "RegistrantUserName",

@@ -28,6 +28,11 @@ namespace portal_sysalor_api.Migrations
                 name: "FK_RecurrenceRuleMeetingRoom_BookMeetingRoom_Id",
                 table: "RecurrenceRuleMeetingRoom");
 
+            // The participants' key to the booking references PK_BookMeetingRoom too.
+            migrationBuilder.DropForeignKey(
+                name: "FK_BookMeetingRoomParticipant_BookMeetingRoom_BookMeetingRoomId",
+                table: "BookMeetingRoomParticipant");
+
             // The primary keys are dropped and re-added after the renames so their names follow
             // the new table names. The key column stays Id.
             migrationBuilder.DropPrimaryKey(
@@ -38,6 +43,10 @@ namespace portal_sysalor_api.Migrations
             // BookMeetingRoomId, so lookups by booking still have an index.
             migrationBuilder.DropIndex(
                 name: "IX_BookMeetingRoomParticipant_BookMeetingRoomId",
+                table: "BookMeetingRoomParticipant");
+
+            migrationBuilder.DropPrimaryKey(
+                name: "PK_BookMeetingRoomParticipant",
                 table: "BookMeetingRoomParticipant");
 
             migrationBuilder.DropPrimaryKey(
@@ -59,7 +68,7 @@ namespace portal_sysalor_api.Migrations
                 table: "BookMeetingRoomParticipant");
 
             migrationBuilder.DropColumn(
-                name: "EndMeetingTime",
+                name: "StartMeetingDate",
                 table: "BookMeetingRoom");
 
             migrationBuilder.DropColumn(
@@ -106,7 +115,7 @@ namespace portal_sysalor_api.Migrations
                 newName: "StartUtc");
 
             migrationBuilder.RenameColumn(
-                name: "StartMeetingDate",
+                name: "EndMeetingTime",
                 table: "BookMeetingRooms",
                 newName: "EndUtc");
 

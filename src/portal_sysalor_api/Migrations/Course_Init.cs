@@ -35,9 +35,6 @@ namespace portal_sysalor_api.Migrations
                 name: "Course_CourseLessons");
 
             migrationBuilder.DropTable(
-                name: "Course_CourseLessons");
-
-            migrationBuilder.DropTable(
                 name: "Course_CourseSections");
 
             // The course table is dropped last among the course tables, after the sections and

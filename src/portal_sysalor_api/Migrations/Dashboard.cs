@@ -8,8 +8,6 @@ using portal.Db;
 namespace portal_sysalor_api.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(ApplicationDbContext))]
-    [Migration("20251106090329_Dashboard")]
     public partial class Dashboard : Migration
     {
         /// <inheritdoc />
@@ -43,26 +41,9 @@ namespace portal_sysalor_api.Migrations
         /// <inheritdoc />
         protected override void Down(MigrationBuilder migrationBuilder)
         {
-            migrationBuilder.DropForeignKey(
-                name: "FK_ARWNodes_ARW_WorkflowId",
-                table: "AdvanceRequestWorkflowNodes");
-
             // Dropping the table removes every stored widget setting; Up recreates it empty.
             migrationBuilder.DropTable(
                 name: "WidgetConfiguations");
-
-            // The default of 0 lets a NOT NULL column be added to a table that already has rows.
-            migrationBuilder.AddColumn<int>(
-                name: "ApproverId",
-                table: "GeneralProposalWorkflows",
-                type: "integer",
-                nullable: false,
-                defaultValue: 0);
-
-            migrationBuilder.CreateIndex(
-                name: "IX_GeneralProposalWorkflows_ApproverId",
-                table: "GeneralProposalWorkflows",
-                column: "ApproverId");
 
             // Cascade means deleting a workflow deletes its nodes.
             migrationBuilder.AddForeignKey(
@@ -70,17 +51,6 @@ namespace portal_sysalor_api.Migrations
                 table: "AdvanceRequestWorkflowNodes",
                 column: "WorkflowId",
                 principalTable: "AdvanceRequestWorkflows",
-                principalColumn: "Id",
-                onDelete: ReferentialAction.Cascade);
-
-            // Every existing ApproverId, including the default 0, must match an Employees Id or
-            // this constraint cannot be created. Deleting an employee then deletes their
-            // workflows.
-            migrationBuilder.AddForeignKey(
-                name: "FK_GeneralProposalWorkflows_Employees_ApproverId",
-                table: "GeneralProposalWorkflows",
-                column: "ApproverId",
-                principalTable: "Employees",
                 principalColumn: "Id",
                 onDelete: ReferentialAction.Cascade);
         }

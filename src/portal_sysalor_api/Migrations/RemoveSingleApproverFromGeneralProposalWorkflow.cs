@@ -1,5 +1,6 @@
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
+using Npgsql.EntityFrameworkCore.PostgreSQL.Metadata;
 
 #nullable disable
 
@@ -33,13 +34,33 @@ namespace portal_sysalor_api.Migrations
                 name: "GeneralProposalWorkflowApprovers",
                 columns: table => new
                 {
-                    Id = table.Column<int>(type: "integer", nullable: false),
+                    Id = table.Column<int>(type: "integer", nullable: false)
+                        .Annotation("Npgsql:ValueGenerationStrategy", NpgsqlValueGenerationStrategy.IdentityByDefaultColumn),
+                    GeneralProposalWorkflowId = table.Column<int>(type: "integer", nullable: false),
                     EmployeeId = table.Column<int>(type: "integer", nullable: false)
                 },
                 constraints: table =>
                 {
                     table.PrimaryKey("PK_GeneralProposalWorkflowApprovers", x => x.Id);
+                    // Removing a workflow or an employee removes their approver rows.
+                    table.ForeignKey(
+                        name: "FK_GeneralProposalWorkflowApprovers_GeneralProposalWorkflows_G~",
+                        column: x => x.GeneralProposalWorkflowId,
+                        principalTable: "GeneralProposalWorkflows",
+                        principalColumn: "Id",
+                        onDelete: ReferentialAction.Cascade);
+                    table.ForeignKey(
+                        name: "FK_GeneralProposalWorkflowApprovers_Employees_EmployeeId",
+                        column: x => x.EmployeeId,
+                        principalTable: "Employees",
+                        principalColumn: "Id",
+                        onDelete: ReferentialAction.Cascade);
                 });
+
+            migrationBuilder.CreateIndex(
+                name: "IX_GeneralProposalWorkflowApprovers_GeneralProposalWorkflowId",
+                table: "GeneralProposalWorkflowApprovers",
+                column: "GeneralProposalWorkflowId");
 
             migrationBuilder.CreateIndex(
                 name: "IX_GeneralProposalWorkflowApprovers_EmployeeId",

@@ -3,15 +3,13 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
-using MySql.EntityFrameworkCore.Metadata;
+using Npgsql.EntityFrameworkCore.PostgreSQL.Metadata;
 using portal.Db;
 
 #nullable disable
 
 namespace portal_sysalor_api.Migrations
 {
-    [DbContext(typeof(ApplicationDbContext))]
-    [Migration("20250910100624_addParticipantIds2")]
     public partial class addParticipantIds2 : Migration
     {
     }

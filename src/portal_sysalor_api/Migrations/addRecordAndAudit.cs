@@ -151,14 +151,16 @@ namespace portal_sysalor_api.Migrations
                 defaultValue: false);
 
             // The answer's link to a question moves to this new bigint column, and the foreign key
-            // created below points here instead of at QuizQuestionId. Existing rows get 0, and
-            // that default must match a question Id before the cascade key can be added.
+            // created below points here instead of at QuizQuestionId. Existing rows take their
+            // question from QuizQuestionId, so the cascade key finds it.
             migrationBuilder.AddColumn<long>(
                 name: "QuizQuestionId1",
                 table: "Course_CourseQuiz_Employee_Answers",
                 type: "bigint",
                 nullable: false,
                 defaultValue: 0L);
+
+            migrationBuilder.Sql("UPDATE \"Course_CourseQuiz_Employee_Answers\" SET \"QuizQuestionId1\" = \"QuizQuestionId\"");
 
             // The type is numeric with no precision or scale. Existing answers score 0 and are
             // marked incorrect, whatever their real result.

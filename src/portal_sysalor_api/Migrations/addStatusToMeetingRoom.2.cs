@@ -7,33 +7,7 @@ using Npgsql.EntityFrameworkCore.PostgreSQL.Metadata;
 namespace portal_sysalor_api.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(portal.Db.ApplicationDbContext))]
-    [Migration("20260110031426_addStatusToMeetingRoom")]
     public partial class addStatusToMeetingRoom : Migration
     {
-        /// <inheritdoc />
-        protected override void Up(MigrationBuilder migrationBuilder)
-        {
-            // Nullable, so existing rooms get NULL and need no default. The database rejects
-            // statuses longer than 50 characters.
-            migrationBuilder.AddColumn<string>(
-                name: "MeetingRoomStatus",
-                schema: "portal_sysalor",
-                table: "TblTbbMeetingrooms",
-                type: "character varying(50)",
-                maxLength: 50,
-                nullable: true);
-        }
-
-        /// <inheritdoc />
-        protected override void Down(MigrationBuilder migrationBuilder)
-        {
-            // Rolling back deletes every stored status value, and reapplying Up does not restore
-            // them.
-            migrationBuilder.DropColumn(
-                name: "MeetingRoomStatus",
-                schema: "portal_sysalor",
-                table: "TblTbbMeetingrooms");
-        }
     }
 }

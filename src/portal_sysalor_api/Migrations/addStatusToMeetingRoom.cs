@@ -28,11 +28,28 @@ namespace portal_sysalor_api.Migrations
                 type: "text",
                 nullable: false,
                 defaultValue: "");
+
+            // Nullable, so existing rooms get NULL and need no default. The database rejects
+            // statuses longer than 50 characters.
+            migrationBuilder.AddColumn<string>(
+                name: "MeetingRoomStatus",
+                schema: "portal_sysalor",
+                table: "TblTbbMeetingrooms",
+                type: "character varying(50)",
+                maxLength: 50,
+                nullable: true);
         }
 
         /// <inheritdoc />
         protected override void Down(MigrationBuilder migrationBuilder)
         {
+            // Rolling back deletes every stored status value, and reapplying Up does not restore
+            // them.
+            migrationBuilder.DropColumn(
+                name: "MeetingRoomStatus",
+                schema: "portal_sysalor",
+                table: "TblTbbMeetingrooms");
+
             migrationBuilder.DropColumn(
                 name: "Status",
                 table: "MeetingRooms");

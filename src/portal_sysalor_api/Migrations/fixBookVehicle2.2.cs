@@ -8,8 +8,6 @@ using portal.Db;
 
 namespace portal_sysalor_api.Migrations
 {
-    [DbContext(typeof(ApplicationDbContext))]
-    [Migration("20250918064852_fixBookVehicle2")]
     public partial class fixBookVehicle2 : Migration
     {
     }

@@ -72,31 +72,5 @@ namespace portal_sysalor_api.Migrations
                 principalTable: "MolliroQuizzes",
                 principalColumn: "Id");
         }
-
-        /// <inheritdoc />
-        protected override void Down(MigrationBuilder migrationBuilder)
-        {
-            // Dropped first; otherwise dropping MolliroQuizzes fails while fragment items still
-            // reference it.
-            migrationBuilder.DropForeignKey(
-                name: "FK_FragmentItems_MolliroQuizzes_MolliroQuizId",
-                table: "FragmentItems");
-
-            // Rollback deletes all quizzes and answer links, and the column drop below loses every
-            // item's quiz link.
-            migrationBuilder.DropTable(
-                name: "MolliroQuestionAnswers");
-
-            migrationBuilder.DropTable(
-                name: "MolliroQuizzes");
-
-            migrationBuilder.DropIndex(
-                name: "IX_FragmentItems_MolliroQuizId",
-                table: "FragmentItems");
-
-            migrationBuilder.DropColumn(
-                name: "MolliroQuizId",
-                table: "FragmentItems");
-        }
     }
 }

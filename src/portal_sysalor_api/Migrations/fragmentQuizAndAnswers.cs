@@ -185,6 +185,28 @@ namespace portal_sysalor_api.Migrations
                 principalTable: "Employees",
                 principalColumn: "Id",
                 onDelete: ReferentialAction.Cascade);
+
+            // Dropped first; otherwise dropping MolliroQuizzes fails while fragment items still
+            // reference it.
+            migrationBuilder.DropForeignKey(
+                name: "FK_FragmentItems_MolliroQuizzes_MolliroQuizId",
+                table: "FragmentItems");
+
+            // Rollback deletes all quizzes and answer links, and the column drop below loses every
+            // item's quiz link.
+            migrationBuilder.DropTable(
+                name: "MolliroQuestionAnswers");
+
+            migrationBuilder.DropTable(
+                name: "MolliroQuizzes");
+
+            migrationBuilder.DropIndex(
+                name: "IX_FragmentItems_MolliroQuizId",
+                table: "FragmentItems");
+
+            migrationBuilder.DropColumn(
+                name: "MolliroQuizId",
+                table: "FragmentItems");
         }
     }
 }

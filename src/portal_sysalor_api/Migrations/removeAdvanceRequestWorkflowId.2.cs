@@ -7,8 +7,6 @@ using portal.Db;
 namespace portal_sysalor_api.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(ApplicationDbContext))]
-    [Migration("20251103012932_removeAdvanceRequestWorkflowId")]
     public partial class removeAdvanceRequestWorkflowId : Migration
     {
     }

@@ -8,8 +8,6 @@ using portal.Db;
 namespace portal_sysalor_api.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(ApplicationDbContext))]
-    [Migration("20251024015658_removeApproversInGeneralProposalWorkflow")]
     public partial class removeApproversInGeneralProposalWorkflow : Migration
     {
     }

@@ -1,5 +1,6 @@
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
+using Npgsql.EntityFrameworkCore.PostgreSQL.Metadata;
 using portal.Db;
 
 #nullable disable
@@ -23,14 +24,38 @@ namespace portal_sysalor_api.Migrations
         /// <inheritdoc />
         protected override void Down(MigrationBuilder migrationBuilder)
         {
-            // The table comes back empty, with only these two columns and no key constraints.
+            // The table comes back empty, with its keys as RemoveSingleApproverFromGeneralProposalWorkflow made it.
             migrationBuilder.CreateTable(
                 name: "GeneralProposalWorkflowApprovers",
                 columns: table => new
                 {
-                    Id = table.Column<int>(type: "integer", nullable: false),
+                    Id = table.Column<int>(type: "integer", nullable: false)
+                        .Annotation("Npgsql:ValueGenerationStrategy", NpgsqlValueGenerationStrategy.IdentityByDefaultColumn),
+                    GeneralProposalWorkflowId = table.Column<int>(type: "integer", nullable: false),
                     EmployeeId = table.Column<int>(type: "integer", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_GeneralProposalWorkflowApprovers", x => x.Id);
+                    // Removing a workflow or an employee removes their approver rows.
+                    table.ForeignKey(
+                        name: "FK_GeneralProposalWorkflowApprovers_GeneralProposalWorkflows_G~",
+                        column: x => x.GeneralProposalWorkflowId,
+                        principalTable: "GeneralProposalWorkflows",
+                        principalColumn: "Id",
+                        onDelete: ReferentialAction.Cascade);
+                    table.ForeignKey(
+                        name: "FK_GeneralProposalWorkflowApprovers_Employees_EmployeeId",
+                        column: x => x.EmployeeId,
+                        principalTable: "Employees",
+                        principalColumn: "Id",
+                        onDelete: ReferentialAction.Cascade);
                 });
+
+            migrationBuilder.CreateIndex(
+                name: "IX_GeneralProposalWorkflowApprovers_GeneralProposalWorkflowId",
+                table: "GeneralProposalWorkflowApprovers",
+                column: "GeneralProposalWorkflowId");
 
             // The table must already exist before this index on it can be created.
             migrationBuilder.CreateIndex(
