@@ -1,9 +1,14 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
+using portal.Db;
+
+#nullable disable
 
 namespace portal_sysalor_api.Migrations
 {
-    [global::Microsoft.EntityFrameworkCore.Infrastructure.DbContext(typeof(portal.Db.ApplicationDbContext))]
-    [global::Microsoft.EntityFrameworkCore.Migrations.Migration("20260108024413_AddApproveNoteRejectReasonToBookVehicle")]
+    [DbContext(typeof(ApplicationDbContext))]
+    [Migration("20260108024413_AddApproveNoteRejectReasonToBookVehicle")]
     public partial class AddApproveNoteRejectReasonToBookVehicle : Migration
     {
         /// <inheritdoc />

@@ -1,5 +1,7 @@
 using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Metadata;
 using Microsoft.EntityFrameworkCore.Migrations;
+using portal.Db;
 
 #nullable disable
 
@@ -8,7 +10,7 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace portal_sysalor_api.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(portal.Db.ApplicationDbContext))]
+    [DbContext(typeof(ApplicationDbContext))]
     [Migration("20250918064852_fixBookVehicle2")]
     public partial class fixBookVehicle2 : Migration
     {
