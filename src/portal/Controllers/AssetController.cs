@@ -6,25 +6,25 @@ using portal.Services;
 
 namespace portal.Controllers;
 
-public class AssetController(IAssetService AssetService) : BaseController<Asset, AssetDTO, AssetCreateDTO, AssetUpdateDTO, AssetFilterDTO>(AssetService)
+public class AssetController(IAssetService assetService) : BaseController<Asset, AssetDTO, AssetCreateDTO, AssetUpdateDTO, AssetFilterDTO>(assetService)
 {
-    private readonly IAssetService _AssetService = AssetService;
+    private readonly IAssetService _assetService = assetService;
 
     /// <summary>
-    /// Kiểm tra phòng có khả dụng trong khoảng thời gian chỉ định không.
+    /// Kiểm tra tài sản có khả dụng trong khoảng thời gian chỉ định không.
     /// </summary>
-    /// <param name="roomId">Id phòng cần kiểm tra</param>
+    /// <param name="assetId">Id tài sản cần kiểm tra</param>
     /// <param name="fromUtc">Thời điểm bắt đầu (UTC)</param>
     /// <param name="toUtc">Thời điểm kết thúc (UTC)</param>
     /// <param name="excludeBookingId">Id booking hiện tại (dùng khi sửa, để loại trừ chính booking đó)</param>
-    [HttpGet("{roomId}/is-available")]
+    [HttpGet("{assetId}/is-available")]
     public async Task<ActionResult<bool>> IsAvailable(
-        int roomId,
+        int assetId,
         [FromQuery] DateTimeOffset fromUtc,
         [FromQuery] DateTimeOffset toUtc,
         [FromQuery] int? excludeBookingId = null)
     {
-        var available = await _AssetService.IsAvailableAsync(roomId, fromUtc, toUtc, excludeBookingId);
+        var available = await _assetService.IsAvailableAsync(assetId, fromUtc, toUtc, excludeBookingId);
         return Ok(available);
     }
 

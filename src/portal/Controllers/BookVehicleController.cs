@@ -90,8 +90,8 @@ namespace portal.Controllers
 
             if (sub == null)
                 throw new UnauthorizedAccessException("Không nhận diện được người dùng. Vui lòng đăng nhập lại.");
-            var rejected = await _service.CancelAsync(id, dto);
-            return Ok(rejected);
+            var cancelled = await _service.CancelAsync(id, dto);
+            return Ok(cancelled);
         }
     }
 }

@@ -19,9 +19,7 @@ public class AppDbContextSaveChangesInterceptor : SaveChangesInterceptor
     {
         if (_httpContextAccessor.HttpContext is { } httpContext)
         {
-            var user = httpContext.User;
-
-            var employeeId = httpContext?.User?.FindFirst(ClaimTypes.NameIdentifier)?.Value;
+            var employeeId = httpContext.User.FindFirst(ClaimTypes.NameIdentifier)?.Value;
 
             if (string.IsNullOrWhiteSpace(employeeId))
             {

@@ -14,10 +14,10 @@ public static class BookVehicleQueryExtensions
         BookVehicleFilterDTO filter)
     {
         if (filter.Type.HasValue)
-            q = q.Where(x => (int?)x.Type == (int?)filter.Type);
+            q = q.Where(x => x.Type == filter.Type);
 
         if (filter.Status.HasValue)
-            q = q.Where(x => (int?)x.Status == (int?)filter.Status);
+            q = q.Where(x => x.Status == filter.Status);
 
         if (!string.IsNullOrWhiteSpace(filter.DepartureLocation))
             q = q.Where(x => x.DepartureLocation!.Contains(filter.DepartureLocation));

@@ -10,6 +10,6 @@ public static class EmployeeExtensions
     {
         // A null employee yields an empty string. Parts join as last, middle, first.
         if (employee == null) return string.Empty;
-        return $"{employee.LastName} {employee.MiddleName} {employee.FirstName}" ?? string.Empty;
+        return $"{employee.LastName} {employee.MiddleName} {employee.FirstName}";
     }
 }

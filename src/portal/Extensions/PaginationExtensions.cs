@@ -35,9 +35,8 @@ public static class PaginationExtensions
 
             int skip = (page - 1) * pageSize;
             int take = pageSize;
-            int totalCount;
             // The count runs on the unpaged query, as its own round trip before the data read.
-            totalCount = isAsyncQuery
+            int totalCount = isAsyncQuery
                 ? await query.CountAsync()
                 : query.Count();
 

@@ -33,9 +33,9 @@ namespace portal.Jobs
             }
 
             // check if job type still exists in code
-            if (!TypeExists(found?.Job?.Type?.AssemblyQualifiedName))
+            if (!TypeExists(found.Job?.Type?.AssemblyQualifiedName))
             {
-                Console.WriteLine($"[Hangfire] ⚠️ Job '{id}' references missing type '{found?.Job?.Type?.FullName}'. Removing...");
+                Console.WriteLine($"[Hangfire] ⚠️ Job '{id}' references missing type '{found.Job?.Type?.FullName}'. Removing...");
                 RecurringJob.RemoveIfExists(id);
                 mustRegister = true;
                 break;

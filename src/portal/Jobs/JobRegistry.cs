@@ -7,7 +7,7 @@ namespace portal.Jobs
     {
     public static void RegisterRecurringJobs()
     {
-        var mtzTime = TimeZoneInfo.FindSystemTimeZoneById("SE Asia Standard Time");
+        var seAsiaTimeZone = TimeZoneInfo.FindSystemTimeZoneById("SE Asia Standard Time");
 
         // Errors here are only written to the console, so the caller carries on with the job
         // unregistered.
@@ -20,7 +20,7 @@ namespace portal.Jobs
                 "debug-admin-leave-increment",
                 x => x.IncrementAdminLeaveAsync(),
                 Cron.Minutely(),
-                new RecurringJobOptions { TimeZone = TimeZoneInfo.FindSystemTimeZoneById("SE Asia Standard Time") }
+                new RecurringJobOptions { TimeZone = seAsiaTimeZone }
             );
 
             RecurringJob.RemoveIfExists("monthly-leaveoff-increment");
@@ -29,7 +29,7 @@ namespace portal.Jobs
                 "monthly-leaveoff-increment",
                 x => x.RunMonthlyIncrementAsync(),
                 Cron.Monthly(),
-                new RecurringJobOptions { TimeZone = mtzTime }
+                new RecurringJobOptions { TimeZone = seAsiaTimeZone }
             );
         }
         catch (Exception ex)

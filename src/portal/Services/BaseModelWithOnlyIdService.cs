@@ -59,8 +59,7 @@ public class BaseModelWithOnlyIdService<TModel, TReadDTO, TCreateDTO, TUpdateDTO
         // DTOs, not in the database query.
         List<TModel> entities = await _dbSet.ToListAsync();
         IQueryable<TReadDTO> mappedEntities = _mapper.Map<IEnumerable<TReadDTO>>(entities).AsQueryable();
-        PagedResponse<TReadDTO> paginatedEntities = await mappedEntities.ApplyPaginationAsync(filter);
-        return paginatedEntities;
+        return await mappedEntities.ApplyPaginationAsync(filter);
     }
 
     public virtual async Task<TReadDTO> GetByIdAsync(int id)

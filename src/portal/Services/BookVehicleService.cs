@@ -104,7 +104,7 @@ namespace portal.Services
         {
             _logger.LogInformation(
                 "Create booking payload: {Payload}",
-                System.Text.Json.JsonSerializer.Serialize(dto));
+                JsonSerializer.Serialize(dto));
             // validate
             EnsureNotInPast(dto.StartDate, dto.EndDate);
             await EnsureNoConflictAsync(dto.VehicleId, dto.StartDate, dto.EndDate);
@@ -158,7 +158,7 @@ namespace portal.Services
             var userId = _userContext.EmployeeId;
             var isHr = IsHr(userId);
 
-            IQueryable<BookVehicle> baseQuery = BaseGraph().AsQueryable();
+            IQueryable<BookVehicle> baseQuery = BaseGraph();
 
             // Filter
             baseQuery = baseQuery.ApplyBookVehicleFilter(filter);
@@ -175,10 +175,10 @@ namespace portal.Services
                 baseQuery = baseQuery.Where(b => b.VehicleId == filter.VehicleId.Value);
 
             if (filter.Type.HasValue)
-                baseQuery = baseQuery.Where(b => (int)b.Type == (int)filter.Type.Value);
+                baseQuery = baseQuery.Where(b => b.Type == filter.Type.Value);
 
             if (filter.Status.HasValue)
-                baseQuery = baseQuery.Where(b => (int)b.Status == (int)filter.Status.Value);
+                baseQuery = baseQuery.Where(b => b.Status == filter.Status.Value);
 
             if (!string.IsNullOrWhiteSpace(filter.DepartureLocation))
                 baseQuery = baseQuery.Where(b => b.DepartureLocation.Contains(filter.DepartureLocation));

@@ -95,8 +95,8 @@ namespace portal.Services
                 // This is the same 08:00 to 17:00 local window as the gate-pass widget. A leave
                 // request counts for a day only when its StartDate falls inside that day's working
                 // hours.
-                var startOfRangeV2 = new DateTimeOffset(DateTime.Now.Date.AddHours(8), DateTimeOffset.Now.Offset).ToUniversalTime();
-                var endOfRangeV2 = (new DateTimeOffset(DateTime.Now.Date.AddHours(17), DateTimeOffset.Now.Offset)).ToUniversalTime();
+                var startOfRange = new DateTimeOffset(DateTime.Now.Date.AddHours(8), DateTimeOffset.Now.Offset).ToUniversalTime();
+                var endOfRange = (new DateTimeOffset(DateTime.Now.Date.AddHours(17), DateTimeOffset.Now.Offset)).ToUniversalTime();
                 // Pending requests are loaded here but not placed in the response.
                 var pendingLeaveRequests = await _ctx.LeaveRequestWorkflows
                     .Where(lrw => lrw.Status == GeneralWorkflowStatusType.Pending)
@@ -105,24 +105,24 @@ namespace portal.Services
                 // Each day runs a count query and a list query with the same filter. The count and
                 // the list length can differ if rows change between the two queries.
                 var yesterdayLeaveRequests = await _ctx.LeaveRequestWorkflows
-                    .Where(lrw => lrw.StartDate >= startOfRangeV2.AddDays(-1) && lrw.StartDate < endOfRangeV2.AddDays(-1))
+                    .Where(lrw => lrw.StartDate >= startOfRange.AddDays(-1) && lrw.StartDate < endOfRange.AddDays(-1))
                     .CountAsync();
                 var yesterdayLeaveRequestWorkflows = await _ctx.LeaveRequestWorkflows
-                    .Where(lrw => lrw.StartDate >= startOfRangeV2.AddDays(-1) && lrw.StartDate < endOfRangeV2.AddDays(-1))
+                    .Where(lrw => lrw.StartDate >= startOfRange.AddDays(-1) && lrw.StartDate < endOfRange.AddDays(-1))
                     .Include(lrw => lrw.Employee)
                     .ToListAsync();
                 var todayLeaveRequests = await _ctx.LeaveRequestWorkflows
-                    .Where(lrw => lrw.StartDate >= startOfRangeV2 && lrw.StartDate < endOfRangeV2)
+                    .Where(lrw => lrw.StartDate >= startOfRange && lrw.StartDate < endOfRange)
                     .CountAsync();
                 var todayLeaveRequestWorkflows = await _ctx.LeaveRequestWorkflows
-                    .Where(lrw => lrw.StartDate >= startOfRangeV2 && lrw.StartDate < endOfRangeV2)
+                    .Where(lrw => lrw.StartDate >= startOfRange && lrw.StartDate < endOfRange)
                     .Include(lrw => lrw.Employee)
                     .ToListAsync();
                 var tomorrowLeaveRequests = await _ctx.LeaveRequestWorkflows
-                    .Where(lrw => lrw.StartDate >= startOfRangeV2.AddDays(1) && lrw.StartDate < endOfRangeV2.AddDays(1))
+                    .Where(lrw => lrw.StartDate >= startOfRange.AddDays(1) && lrw.StartDate < endOfRange.AddDays(1))
                     .CountAsync();
                 var tomorrowLeaveRequestWorkflows = await _ctx.LeaveRequestWorkflows
-                    .Where(lrw => lrw.StartDate >= startOfRangeV2.AddDays(1) && lrw.StartDate < endOfRangeV2.AddDays(1))
+                    .Where(lrw => lrw.StartDate >= startOfRange.AddDays(1) && lrw.StartDate < endOfRange.AddDays(1))
                     .Include(lrw => lrw.Employee)
                     .ToListAsync();
                 result.Title = "HRM infomation";
@@ -168,7 +168,7 @@ namespace portal.Services
                     // birthday itself, because next equals today and is not pushed a year ahead.
                     var daysLeft = (next - today).Days;
 
-                    var kvp = new WidgetBirthdayResponse
+                    var birthday = new WidgetBirthdayResponse
                     {
                         Employees = _mapper.Map<EmployeesInfo>(emp),
                         Age = age,
@@ -181,7 +181,7 @@ namespace portal.Services
                     if (result.Data == null)
                         result.Data = new List<WidgetBirthdayResponse>();
 
-                    ((List<WidgetBirthdayResponse>)result.Data).Add(kvp);
+                    ((List<WidgetBirthdayResponse>)result.Data).Add(birthday);
                 }
             }
             else if (type == WidgetType.BookMeetingRoom)
@@ -275,10 +275,10 @@ namespace portal.Services
             var widgets = new[] { type1, type2, type3, type4 };
             // None may repeat, so a user can leave several slots empty. Any other type may appear
             // only once.
-            var distinctNonNone = widgets.Where(t => t != WidgetType.None);
+            var nonNoneTypes = widgets.Where(t => t != WidgetType.None);
             // With slots [A, None, A, None], the filtered list has 2 items but only 1 distinct
             // value, so it is rejected.
-            if (distinctNonNone.Count() != distinctNonNone.Distinct().Count())
+            if (nonNoneTypes.Count() != nonNoneTypes.Distinct().Count())
             {
                 throw new ArgumentException("Widget types must be unique except 'None'.");
             }

@@ -42,8 +42,8 @@ namespace portal.Services
                 .ToListAsync();
 
             DateOnly startOfThisMonth = new(today.Year, today.Month, 1);
-            DateOnly endOfLastMonth = startOfThisMonth.AddMonths(-1);
-            DateOnly endOfLastMonthDate = new DateOnly(endOfLastMonth.Year, endOfLastMonth.Month, DateTime.DaysInMonth(endOfLastMonth.Year, endOfLastMonth.Month));
+            DateOnly startOfLastMonth = startOfThisMonth.AddMonths(-1);
+            DateOnly endOfLastMonth = new DateOnly(startOfLastMonth.Year, startOfLastMonth.Month, DateTime.DaysInMonth(startOfLastMonth.Year, startOfLastMonth.Month));
 
             // A pass belongs to the month when its time range overlaps it. It must end on or after
             // the 1st at midnight and start by the last day at TimeOnly.MaxValue. A pass from the
@@ -81,11 +81,11 @@ namespace portal.Services
 
             var widgetSummary = new WidgetSummary
             {
-                WidgetSummaryTitle = $"Ra cổng trong tháng {thisMonth.ToString()}",
+                WidgetSummaryTitle = $"Ra cổng trong tháng {thisMonth}",
                 Items = new List<WidgetSummaryItem>
                 {
-                    new WidgetSummaryItem { Label = $"Đã ký", Value = signedThisMonth.ToString() },
-                    new WidgetSummaryItem { Label = $"Chưa ký", Value = pendingThisMonth.ToString() },
+                    new WidgetSummaryItem { Label = "Đã ký", Value = signedThisMonth.ToString() },
+                    new WidgetSummaryItem { Label = "Chưa ký", Value = pendingThisMonth.ToString() },
                     new WidgetSummaryItem { Label = "% đã ký", Value = percentApproved.ToString("0.0") + "%" }
                 }
             };
@@ -124,7 +124,7 @@ namespace portal.Services
                     },
                     new()
                     {
-                        SectionLabel = $"7 ngày tới",
+                        SectionLabel = "7 ngày tới",
                         SectionColor = "#f0fdf4",
                         Items = sevenDayItems
                     }
