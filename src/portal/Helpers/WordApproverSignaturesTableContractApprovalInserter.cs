@@ -143,7 +143,7 @@ namespace portal.Helpers
         // ==============================
         // Build paragraphs cho 1 signer
         // ==============================
-        private static List<DocumentFormat.OpenXml.Wordprocessing.Paragraph> BuildSignerParagraphs(
+        private static List<Paragraph> BuildSignerParagraphs(
             string position,
             string fullName,
             string signDate,
@@ -182,12 +182,12 @@ namespace portal.Helpers
 
             if (!string.IsNullOrWhiteSpace(signDate))
             {
-                result.Add(CreateCenteredParagraph(new Run(new Text(signDate ?? ""))));
+                result.Add(CreateCenteredParagraph(new Run(new Text(signDate))));
             }
 
             if (!string.IsNullOrWhiteSpace(comment))
             {
-                result.Add(CreateCenteredParagraph(new Run(new Text(comment ?? ""))));
+                result.Add(CreateCenteredParagraph(new Run(new Text(comment))));
             }
 
             return result;
@@ -222,7 +222,7 @@ namespace portal.Helpers
             long emuWidth = (long)(widthInInches * 914400);
             long emuHeight = (long)(heightInInches * 914400);
 
-            var drawing = new Drawing(
+            return new Drawing(
                 new DW.Inline(
                     new DW.Extent { Cx = emuWidth, Cy = emuHeight },
                     new DW.EffectExtent
@@ -282,8 +282,6 @@ namespace portal.Helpers
                     DistanceFromRight = 0U
                 }
             );
-
-            return drawing;
         }
     }
 }

@@ -136,10 +136,10 @@ namespace portal.Helpers
                         }
 
                         var info = approvers[approverIndex];
-                        var p = info.Employee;
+                        var employee = info.Employee;
 
-                        string jobTitle = p.CompanyInfo?.Position ?? "";
-                        string fullName = p.GetDisplayName();
+                        string jobTitle = employee.CompanyInfo?.Position ?? "";
+                        string fullName = employee.GetDisplayName();
 
                         string signDate = info.ApprovalDate?.ToString("dd/MM/yyyy") ?? "";
                         string comment = info.Comment ?? string.Empty;
@@ -228,13 +228,13 @@ namespace portal.Helpers
             // Ngày (thường)
             if (!string.IsNullOrWhiteSpace(signDate))
             {
-                result.Add(CreateCenteredParagraph(new Run(new Text(signDate ?? ""))));
+                result.Add(CreateCenteredParagraph(new Run(new Text(signDate))));
             }
 
             // Comment (thường)
             if (!string.IsNullOrWhiteSpace(comment))
             {
-                result.Add(CreateCenteredParagraph(new Run(new Text(comment ?? ""))));
+                result.Add(CreateCenteredParagraph(new Run(new Text(comment))));
             }
 
             return result;
@@ -278,7 +278,7 @@ namespace portal.Helpers
             long cx = (long)(widthInInches * EMU_PER_INCH);
             long cy = (long)(heightInInches * EMU_PER_INCH);
 
-            var element = new Drawing(
+            return new Drawing(
                 new DocumentFormat.OpenXml.Drawing.Wordprocessing.Inline(
                     new DocumentFormat.OpenXml.Drawing.Wordprocessing.Extent { Cx = cx, Cy = cy },
                     new DocumentFormat.OpenXml.Drawing.Wordprocessing.EffectExtent
@@ -323,8 +323,6 @@ namespace portal.Helpers
                     DistanceFromRight = 0U
                 }
             );
-
-            return element;
         }
     }
 }

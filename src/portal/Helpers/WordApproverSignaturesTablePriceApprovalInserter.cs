@@ -95,7 +95,7 @@ namespace portal.Helpers
                 // at 3 columns give 3 rows, and the last row has 1 filled cell and 2 blank ones.
                 // colsPerRow is at least 1 here, so the division is safe.
                 int totalRows = (int)Math.Ceiling(approvers.Count / (double)colsPerRow);
-                var insertAfter = templateRow;
+                var insertBeforeRow = templateRow;
 
                 for (int r = 0; r < totalRows; r++)
                 {
@@ -151,7 +151,7 @@ namespace portal.Helpers
                     // Every new row goes directly above the template row, which stays fixed, so
                     // each row lands after the ones added before it and approvers keep their list
                     // order.
-                    table.InsertBefore(newRow, insertAfter);
+                    table.InsertBefore(newRow, insertBeforeRow);
                 }
 
                 // The template is removed only after the loop, since every new row is cloned from
@@ -229,14 +229,14 @@ namespace portal.Helpers
             if (!string.IsNullOrWhiteSpace(signDate))
             {
                 paras.Add(CreateCenteredParagraph(
-                    new Run(new Text(signDate ?? ""))
+                    new Run(new Text(signDate))
                 ));
             }
 
             if (!string.IsNullOrWhiteSpace(comment))
             {
                 paras.Add(CreateCenteredParagraph(
-                    new Run(new Text(comment ?? ""))
+                    new Run(new Text(comment))
                 ));
             }
 
@@ -308,7 +308,7 @@ namespace portal.Helpers
                                 new DocumentFormat.OpenXml.Drawing.Pictures.NonVisualPictureProperties(
                                     new DocumentFormat.OpenXml.Drawing.Pictures.NonVisualDrawingProperties
                                     {
-                                        Id = (UInt32Value)0U,
+                                        Id = 0U,
                                         Name = imageName
                                     },
                                     new DocumentFormat.OpenXml.Drawing.Pictures.NonVisualPictureDrawingProperties()

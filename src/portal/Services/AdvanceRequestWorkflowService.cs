@@ -42,7 +42,6 @@ public class AdvanceRequestWorkflowService : BaseWorkflowService<AdvanceRequestW
         // Reads the current highest node Id, or 0 when the table is empty.
         var maxId = await _context.AdvanceRequestWorkflowNodes
             .AnyAsync() ? await _context.AdvanceRequestWorkflowNodes.MaxAsync(x => x.Id) : 0;
-        int offset = maxId;
 
         var employee = await _context.Employees
             .Include(e => e.Supervisor)
@@ -142,7 +141,7 @@ public class AdvanceRequestWorkflowService : BaseWorkflowService<AdvanceRequestW
             {
                 EmployeeId = _context.Employees.FirstOrDefault(e => e.MainId == participant.employeeId)?.Id ?? 0,
                 WorkflowNodeId = participant.workflowNodeId,
-                WorkflowNodeType = $"AdvanceRequest.{participant.workflowStepType.ToString()}",
+                WorkflowNodeType = $"AdvanceRequest.{participant.workflowStepType}",
                 WorkflowId = workflow.Id,
                 Order = participant.order,
                 ApprovalDate = participant.actionDate,
@@ -177,7 +176,7 @@ public class AdvanceRequestWorkflowService : BaseWorkflowService<AdvanceRequestW
             events.Add(new CreateEvent
             {
                 WorkflowId = workflow.MainId.ToString(),
-                WorkflowType = $"AdvanceRequest.workflow.created",
+                WorkflowType = "AdvanceRequest.workflow.created",
                 EmployeeId = id,
                 ApproverName = divisionDirector.GetDisplayName(),
                 TriggeredBy = employee.GetDisplayName(),

@@ -124,8 +124,7 @@ namespace portal.Services
                 }
             }
 
-            var templateKey = TemplateKey;
-            var workflowType = WorkflowResolver.GetDisplayName(templateKey);
+            var workflowType = WorkflowResolver.GetDisplayName(TemplateKey);
 
             var @event = new ApprovalEvent
             {
@@ -214,8 +213,7 @@ namespace portal.Services
             workflow.Status = GeneralWorkflowStatusType.Rejected;
             workflow.RejectReason = dto.RejectReason;
 
-            var templateKey = TemplateKey;
-            var workflowType = WorkflowResolver.GetDisplayName(templateKey);
+            var workflowType = WorkflowResolver.GetDisplayName(TemplateKey);
 
             var @event = new RejectEvent
             {

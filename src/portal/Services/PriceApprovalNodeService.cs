@@ -102,12 +102,12 @@ public class PriceApprovalNodeService:BaseNodeService<PriceApprovalNode, PriceAp
             }
         }
         
-        var workflowTypeDName = WorkflowResolver.GetDisplayName(TemplateKey); 
+        var workflowTypeDisplayName = WorkflowResolver.GetDisplayName(TemplateKey); 
 
         var @event= new ApprovalEvent
         {
             WorkflowId = workflow.MainId.ToString(),
-            WorkflowType = workflowTypeDName,
+            WorkflowType = workflowTypeDisplayName,
             EmployeeId = workflow.SenderId,
             ApproverName = participant.Employee.GetDisplayName(),
             ApprovedAt = DateTime.UtcNow,
@@ -179,12 +179,12 @@ public class PriceApprovalNodeService:BaseNodeService<PriceApprovalNode, PriceAp
         workflow.RejectReason = dto.RejectReason;
    
         
-        var workflowTypeDName = WorkflowResolver.GetDisplayName(TemplateKey); 
+        var workflowTypeDisplayName = WorkflowResolver.GetDisplayName(TemplateKey); 
 
         var @event= new RejectEvent
         {
             WorkflowId = workflow.MainId.ToString(),
-            WorkflowType = workflowTypeDName,
+            WorkflowType = workflowTypeDisplayName,
             EmployeeId = workflow.SenderId,
             ApproverName = participant.Employee.GetDisplayName(),
             RejectedAt = DateTime.UtcNow,

@@ -390,11 +390,11 @@ public class PriceApprovalWorkflowService : BaseWorkflowService<PriceApprovalWor
             // This ensures we read files from the original HTTP request, not from serialized parameters
             if (_http == null)
             {
-                throw new InvalidOperationException($"IHttpContextAccessor is null.");
+                throw new InvalidOperationException("IHttpContextAccessor is null.");
             }
 
             var httpContext = _http.HttpContext 
-                            ?? throw new InvalidOperationException($"HttpContext is null.");
+                            ?? throw new InvalidOperationException("HttpContext is null.");
             
             var form = httpContext.Request.HasFormContentType 
                 ? await httpContext.Request.ReadFormAsync() 
@@ -716,7 +716,7 @@ public class PriceApprovalWorkflowService : BaseWorkflowService<PriceApprovalWor
         // change is made.
         var resultUrl = await _storage.UploadAsync(ms, newPublicUrl);
         if (string.IsNullOrEmpty(resultUrl))
-            throw new InvalidOperationException($"Tải file lên thất bại. Server bị quá tải.");
+            throw new InvalidOperationException("Tải file lên thất bại. Server bị quá tải.");
 
         var newDoc = new Document
         {

@@ -99,15 +99,15 @@ namespace portal.Services
       // same order as the steps list, because linking is done by index.
       var participants = new[]
       {
-            (senderEmployee.MainId, nodes[0].Id, PurchaseOrderStepType.CreateForm, (int)0, (DateTime?)DateTime.UtcNow, (DateTime?)DateTime.UtcNow, (DateTime?)DateTime.UtcNow, ((bool?) true, ApprovalStatusType.Approved, (TimeSpan?)TimeSpan.Zero)),
-            (purchasingManager.MainId, nodes[1].Id, PurchaseOrderStepType.PurchasingManagerApprove, (int)0, (DateTime?)null, (DateTime?)DateTime.UtcNow, (DateTime?)null, ((bool?)null, ApprovalStatusType.Pending, (TimeSpan?)null)),
-            (siteManager.MainId, nodes[2].Id, PurchaseOrderStepType.SiteManagerApprove, (int)0, (DateTime?)null, (DateTime?)null, (DateTime?)null, ((bool?)null, ApprovalStatusType.Pending, (TimeSpan?)null)),
-            (biddingManager.MainId, nodes[3].Id, PurchaseOrderStepType.BiddingManagerApprove, (int)0, (DateTime?)null, (DateTime?)null, (DateTime?)null, ((bool?)null, ApprovalStatusType.Pending, (TimeSpan?)null)),
-            (salesDirector.MainId, nodes[4].Id, PurchaseOrderStepType.SalesDirectorApprove, (int)0, (DateTime?)null, (DateTime?)null, (DateTime?)null, ((bool?)null, ApprovalStatusType.Pending, (TimeSpan?)null)),
-            (accountant.MainId, nodes[5].Id, PurchaseOrderStepType.AccountantApprove, (int)0, (DateTime?)null, (DateTime?)null, (DateTime?)null, ((bool?)null, ApprovalStatusType.Pending, (TimeSpan?)null)),
-            (chiefOfAccountant.MainId, nodes[6].Id, PurchaseOrderStepType.ChiefOfAccountantApprove, (int)0, (DateTime?)null, (DateTime?)null, (DateTime?)null, ((bool?)null, ApprovalStatusType.Pending, (TimeSpan?)null)),
-            (deputyCeo.MainId, nodes[7].Id, PurchaseOrderStepType.DeputyCEOApprove, (int)0, (DateTime?)null, (DateTime?)null, (DateTime?)null, ((bool?)null, ApprovalStatusType.Pending, (TimeSpan?)null)),
-            (executive.MainId, nodes[8].Id, PurchaseOrderStepType.ExecutiveApprove, (int)0, (DateTime?)null, (DateTime?)null, (DateTime?)null, ((bool?)null, ApprovalStatusType.Pending, (TimeSpan?)null)),
+            (senderEmployee.MainId, nodes[0].Id, PurchaseOrderStepType.CreateForm, 0, (DateTime?)DateTime.UtcNow, (DateTime?)DateTime.UtcNow, (DateTime?)DateTime.UtcNow, ((bool?) true, ApprovalStatusType.Approved, (TimeSpan?)TimeSpan.Zero)),
+            (purchasingManager.MainId, nodes[1].Id, PurchaseOrderStepType.PurchasingManagerApprove, 0, (DateTime?)null, (DateTime?)DateTime.UtcNow, (DateTime?)null, ((bool?)null, ApprovalStatusType.Pending, (TimeSpan?)null)),
+            (siteManager.MainId, nodes[2].Id, PurchaseOrderStepType.SiteManagerApprove, 0, (DateTime?)null, (DateTime?)null, (DateTime?)null, ((bool?)null, ApprovalStatusType.Pending, (TimeSpan?)null)),
+            (biddingManager.MainId, nodes[3].Id, PurchaseOrderStepType.BiddingManagerApprove, 0, (DateTime?)null, (DateTime?)null, (DateTime?)null, ((bool?)null, ApprovalStatusType.Pending, (TimeSpan?)null)),
+            (salesDirector.MainId, nodes[4].Id, PurchaseOrderStepType.SalesDirectorApprove, 0, (DateTime?)null, (DateTime?)null, (DateTime?)null, ((bool?)null, ApprovalStatusType.Pending, (TimeSpan?)null)),
+            (accountant.MainId, nodes[5].Id, PurchaseOrderStepType.AccountantApprove, 0, (DateTime?)null, (DateTime?)null, (DateTime?)null, ((bool?)null, ApprovalStatusType.Pending, (TimeSpan?)null)),
+            (chiefOfAccountant.MainId, nodes[6].Id, PurchaseOrderStepType.ChiefOfAccountantApprove, 0, (DateTime?)null, (DateTime?)null, (DateTime?)null, ((bool?)null, ApprovalStatusType.Pending, (TimeSpan?)null)),
+            (deputyCeo.MainId, nodes[7].Id, PurchaseOrderStepType.DeputyCEOApprove, 0, (DateTime?)null, (DateTime?)null, (DateTime?)null, ((bool?)null, ApprovalStatusType.Pending, (TimeSpan?)null)),
+            (executive.MainId, nodes[8].Id, PurchaseOrderStepType.ExecutiveApprove, 0, (DateTime?)null, (DateTime?)null, (DateTime?)null, ((bool?)null, ApprovalStatusType.Pending, (TimeSpan?)null)),
         };
 
       var nodeParticipants = new List<WorkflowNodeParticipant>();
@@ -294,7 +294,7 @@ namespace portal.Services
           .FirstOrDefault()
           ?? throw new InvalidOperationException("Quy trình chưa được phê duyệt hoàn tất, không thể lấy bản vật lý.");
       const int ChiefOfAccountantMainId = 5;
-      var chiefOfAccoutant = await _context.Employees
+      var chiefOfAccountant = await _context.Employees
           .Include(e => e.Signature)
           .Include(e => e.CompanyInfo)
           .FirstOrDefaultAsync(e => e.Id == ChiefOfAccountantMainId)
@@ -382,7 +382,7 @@ namespace portal.Services
         biddingManager: biddingManager,
         salesDirector: salesDirector,
         accountant: accountant,
-        chiefOfAccountant: chiefOfAccoutant,
+        chiefOfAccountant: chiefOfAccountant,
         deputyCeo: deputyCeo,
         executive: executive,
         purchasingManagerApprovalDate: purchasingManagerParticipant.ApprovalDate,

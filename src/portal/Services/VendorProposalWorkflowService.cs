@@ -223,7 +223,7 @@ public class VendorProposalWorkflowService : BaseWorkflowService<VendorProposalW
                           && p.WorkflowNodeType == "VendorProposal"
                           && p.ApprovalStatus == ApprovalStatusType.Approved)
                 .OrderByDescending(p => p.Id)  // Lấy participant cuối cùng
-                .FirstOrDefault() ?? throw new InvalidOperationException($"Quy trình chưa được phê duyệt hoàn tất, không thể lấy bản vật lý.");
+                .FirstOrDefault() ?? throw new InvalidOperationException("Quy trình chưa được phê duyệt hoàn tất, không thể lấy bản vật lý.");
         // 2. Kiểm tra tất cả nodes đã approved
         var allNodesApproved = workflow.VendorProposalNodes.All(n => n.Status == GeneralWorkflowStatusType.Approved);
 
