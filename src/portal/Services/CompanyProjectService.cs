@@ -60,9 +60,7 @@ namespace portal.Services
             queryableResult = queryableResult.ApplyStandardQueryDTO(filter);
             
             // Apply pagination with custom limits
-            var paginatedResult = await queryableResult.ApplyPaginationAsync(filter, 20, 200);
-            
-            return paginatedResult;
+            return await queryableResult.ApplyPaginationAsync(filter, 20, 200);
         }
     }
 }

@@ -92,7 +92,7 @@ namespace portal.Services
             catch (Exception ex)
             {
                 await transaction.RollbackAsync();
-                _logger.LogError(ex, $"Lỗi khi tạo Group với memberships");
+                _logger.LogError(ex, "Lỗi khi tạo Group với memberships");
                 throw;
             }
         }
@@ -156,7 +156,7 @@ namespace portal.Services
             catch (Exception ex)
             {
                 await transaction.RollbackAsync();
-                _logger.LogError(ex, $"Lỗi khi cập nhật Group với memberships");
+                _logger.LogError(ex, "Lỗi khi cập nhật Group với memberships");
                 throw;
             }
         }

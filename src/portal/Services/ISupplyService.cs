@@ -8,5 +8,5 @@ public interface ISupplyService : IBaseService<Supply, SupplyDTO, SupplyCreateDT
    /// <summary>
    /// Both bounds are named as UTC; excludeBookingId defaults to null.
    /// </summary>
-   Task<bool> IsAvailableAsync(int SupplyId, DateTimeOffset fromUtc, DateTimeOffset toUtc, int? excludeBookingId = null);
+   Task<bool> IsAvailableAsync(int supplyId, DateTimeOffset fromUtc, DateTimeOffset toUtc, int? excludeBookingId = null);
 }

@@ -28,7 +28,7 @@ namespace portal.Services
             var pageSize = q.PageSize <= 0 ? 10 : Math.Min(q.PageSize, 100);
 
 
-            var query = _dbSet.AsNoTracking().AsQueryable();
+            var query = _dbSet.AsNoTracking();
             if (q.IsActive.HasValue)
                 query = query.Where(p => p.IsActive == q.IsActive.Value);
             if (q.Type.HasValue)

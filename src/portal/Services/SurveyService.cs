@@ -84,7 +84,7 @@ public class SurveyService : BaseService<Survey, SurveyDTO, SurveyCreateDTO, Sur
                 .ThenInclude(r => r.Employee)
             .Include(s => s.Questions)
                 .ThenInclude(q => q.SurveyResponses)
-            .AsNoTracking().AsQueryable();
+            .AsNoTracking();
 
         var entity = await query.FirstOrDefaultAsync(e => e.Id == id);
         if (entity == null) return null;

@@ -26,8 +26,7 @@ namespace portal.Services
                 UpdatedAt = v.UpdatedAt,
             });
             query = query.ApplyStandardQueryDTO(filter);
-            var paginatedResult = await query.ApplyPaginationAsync(filter);
-            return paginatedResult;
+            return await query.ApplyPaginationAsync(filter);
         }
     }
 }

@@ -74,7 +74,7 @@ public partial class MeetingRoomService : BaseService<MeetingRoom, MeetingRoomDT
 	/// requiredEquipment is accepted but never read here, so it filters nothing.
 	/// </summary>
 	public async Task<IReadOnlyList<MeetingRoomDTO>> FindAvailableRoomsAsync(DateTimeOffset fromUtc, DateTimeOffset toUtc, int? minCapacity = null, IEnumerable<string>? requiredEquipment = null) {
-		IQueryable<MeetingRoom> q = _context.MeetingRooms.AsQueryable();
+		IQueryable<MeetingRoom> q = _context.MeetingRooms;
 
 		// With no minimum, rooms of every size are candidates.
 		if (minCapacity.HasValue) q = q.Where(r => r.Seats >= minCapacity.Value);
