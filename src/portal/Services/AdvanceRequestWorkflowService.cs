@@ -326,8 +326,7 @@ public class AdvanceRequestWorkflowService : BaseWorkflowService<AdvanceRequestW
                         throw new InvalidOperationException(
                             "Không tìm thấy tổng giám đốc được chỉ định trong hệ thống.");
 
-        var result = await GenerateAdvanceRequestFinalDocument(employee, supervisor, costControl, chiefAccountant, executive, supervisorParticipant.ApprovalDate, costControlParticipant?.ApprovalDate, chiefAccountantParticipant?.ApprovalDate, gdParticipant.ApprovalDate, workflow);
-        return result;
+        return await GenerateAdvanceRequestFinalDocument(employee, supervisor, costControl, chiefAccountant, executive, supervisorParticipant.ApprovalDate, costControlParticipant?.ApprovalDate, chiefAccountantParticipant?.ApprovalDate, gdParticipant.ApprovalDate, workflow);
     }
     
     #region CRUD
@@ -375,8 +374,7 @@ public class AdvanceRequestWorkflowService : BaseWorkflowService<AdvanceRequestW
             .Include(wf => wf.AdvanceRequestWorkflowNodes)
             .Include(wf => wf.Sender)
             .ToListAsync();
-        var resultDTOs = _mapper.Map<IEnumerable<AdvanceRequestWorkflowDTO>>(entities);
-        return resultDTOs;
+        return _mapper.Map<IEnumerable<AdvanceRequestWorkflowDTO>>(entities);
     }
 
     public async Task<List<AdvanceRequestWorkflowDTO>> GetAllByEmployeeIdAsync(int employeeId)

@@ -248,9 +248,7 @@ namespace portal.Services
 
         public override async Task<PagedResponse<InternalCourseDTO>> GetAllAsync(FilterInternalCourseDTO filter)
         {
-            var result = await base.GetAllAsync(filter);
-
-            return result;
+            return await base.GetAllAsync(filter);
         }
 
         public override async Task<InternalCourseDTO?> GetByIdAsync(int id)
@@ -347,9 +345,7 @@ namespace portal.Services
 
         public async Task<PagedResponse<InternalCourseDTO>> GetCoursesByEmployeeAsync(int employeeId, FilterInternalCourseDTO filter)
         {
-            var result = await base.GetAllAsync(filter);
-
-            return result;
+            return await base.GetAllAsync(filter);
         }
 
         public async Task<string> ChangeStatusAsync(int courseId, CourseStatusDTO status)

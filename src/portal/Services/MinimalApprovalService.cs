@@ -41,8 +41,7 @@ public class MinimalApprovalService(Db.ApplicationDbContext context, IMapper map
         await _context.Entry(entity).Reference(e => e.Approver).LoadAsync();
 
         // Return DTO
-        var resultDto = _mapper.Map<MinimalApprovalDTO>(entity);
-        return resultDto;
+        return _mapper.Map<MinimalApprovalDTO>(entity);
     }
 
     public override async Task<MinimalApprovalDTO?> GetByIdAsync(int id)

@@ -93,8 +93,7 @@ namespace portal.Services
             var dtos = _mapper.Map<List<PositionDTO>>(models);
             var queryableDTOs = dtos.AsQueryable()
                 .ApplyStandardQueryDTO(filter);
-            var paginatedResult = await queryableDTOs.ApplyPaginationAsync(filter);
-            return paginatedResult;
+            return await queryableDTOs.ApplyPaginationAsync(filter);
         }
 
         public async Task<IEnumerable<PositionDTO>> GetActiveAsync()

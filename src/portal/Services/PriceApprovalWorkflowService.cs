@@ -343,8 +343,7 @@ public class PriceApprovalWorkflowService : BaseWorkflowService<PriceApprovalWor
             string.Join(", ", signersWithRequester.Select(a => a.Employee.GetDisplayName())));
         logger.LogError("Final approver (GD): {Name}", finalApprover.GetDisplayName());
 
-        var result = await GeneratePriceApprovalFinalDocument(employee, signersWithRequester, finalApprover, workflow);
-        return result;
+        return await GeneratePriceApprovalFinalDocument(employee, signersWithRequester, finalApprover, workflow);
     }
 
 

@@ -270,9 +270,7 @@ public class VendorProposalWorkflowService : BaseWorkflowService<VendorProposalW
 
         dtos = dtos.ApplyStandardQueryDTO(filter);
 
-        var result = await dtos.ApplyPaginationAsync(filter);
-
-        return result;
+        return await dtos.ApplyPaginationAsync(filter);
     }
 
 
