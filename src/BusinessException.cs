@@ -5,7 +5,7 @@ public class BusinessException : Exception
     /// <summary>
     /// StatusCode defaults to 400 when the caller does not pass one.
     /// </summary>
-    public BusinessException(string message, int statusCode = 400) : base(message)
+    public BusinessException(string message, int statusCode = StatusCodes.Status400BadRequest) : base(message)
     {
         StatusCode = statusCode;
     }

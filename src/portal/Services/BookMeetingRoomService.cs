@@ -41,9 +41,9 @@ public class BookMeetingRoomService
     {
         var nowUtc = DateTime.UtcNow;
         if (start < nowUtc)
-            throw new BusinessException("Không được đặt lịch trước thời điểm hiện tại.", 400);
+            throw new BusinessException("Không được đặt lịch trước thời điểm hiện tại.", StatusCodes.Status400BadRequest);
         if (end <= start)
-            throw new BusinessException("Thời gian kết thúc phải sau thời gian bắt đầu.", 400);
+            throw new BusinessException("Thời gian kết thúc phải sau thời gian bắt đầu.", StatusCodes.Status400BadRequest);
     }
 
     /// <summary>
@@ -52,7 +52,7 @@ public class BookMeetingRoomService
     /// </summary>
     private async Task EnsureNoConflictAsync(int roomId, DateTime start, DateTime end, int? ignoreBookingId = null)
     {
-        if (end <= start) throw new BusinessException("Thời gian kết thúc phải sau thời gian bắt đầu.", 400);
+        if (end <= start) throw new BusinessException("Thời gian kết thúc phải sau thời gian bắt đầu.", StatusCodes.Status400BadRequest);
         var bookingsQuery = context.BookMeetingRooms.AsNoTracking()
             .Where(b =>
                 b.RoomId == roomId &&
@@ -68,13 +68,13 @@ public class BookMeetingRoomService
         var hasConflict = await bookingsQuery.AnyAsync(b => start < b.EndDate && end > b.StartDate);
 
         if (hasConflict)
-            throw new BusinessException("Thời gian đặt phòng bị trùng với một lịch đã có.", 400);
+            throw new BusinessException("Thời gian đặt phòng bị trùng với một lịch đã có.", StatusCodes.Status400BadRequest);
     }
 
     private async Task<BookMeetingRoom> LoadEntityOrThrowAsync(int id)
     {
         var entity = await BaseGraph().FirstOrDefaultAsync(x => x.Id == id);
-        return entity ?? throw new BusinessException("Không tìm thấy lịch đặt phòng họp.", 404);
+        return entity ?? throw new BusinessException("Không tìm thấy lịch đặt phòng họp.", StatusCodes.Status404NotFound);
     }
 
     public override async Task<BookMeetingRoomDTO> CreateAsync(BookMeetingRoomCreateDTO dto)
@@ -137,13 +137,13 @@ public class BookMeetingRoomService
         var isHr = IsHr(userId);
 
         var booking = await BaseGraph().FirstOrDefaultAsync(b => b.Id == id)
-                      ?? throw new BusinessException("Không tìm thấy lịch đặt phòng họp.", 404);
+                      ?? throw new BusinessException("Không tìm thấy lịch đặt phòng họp.", StatusCodes.Status404NotFound);
 
         if (booking.Status != BookMeetingRoomStatus.Pending)
-            throw new BusinessException("Chỉ được sửa khi đang chờ phê duyệt.", 400);
+            throw new BusinessException("Chỉ được sửa khi đang chờ phê duyệt.", StatusCodes.Status400BadRequest);
 
         if (!isHr && booking.RegistrantUserId != userId)
-            throw new BusinessException("Bạn không có quyền chỉnh sửa lịch này.", 400);
+            throw new BusinessException("Bạn không có quyền chỉnh sửa lịch này.", StatusCodes.Status400BadRequest);
 
         // A null DTO field keeps the stored value, and the checks run on the merged result.
         // Because of the past-time check, a booking whose start has passed can no longer be
@@ -249,13 +249,13 @@ public class BookMeetingRoomService
     public async Task<BookMeetingRoomDTO> ApproveAsync(int bookingId, ApproveMeetingRoomDTO dto)
     {
         var userId = _userContext.EmployeeId;
-        if (!IsHr(userId)) throw new BusinessException("Chỉ HR mới được duyệt.", 400);
+        if (!IsHr(userId)) throw new BusinessException("Chỉ HR mới được duyệt.", StatusCodes.Status400BadRequest);
 
         var booking = await BaseGraph().FirstOrDefaultAsync(b => b.Id == bookingId)
-                      ?? throw new BusinessException("Không tìm thấy lịch đặt phòng họp.", 404);
+                      ?? throw new BusinessException("Không tìm thấy lịch đặt phòng họp.", StatusCodes.Status404NotFound);
 
         if (booking.Status != BookMeetingRoomStatus.Pending)
-            throw new BusinessException("Chỉ có thể duyệt lịch đang chờ.", 400);
+            throw new BusinessException("Chỉ có thể duyệt lịch đang chờ.", StatusCodes.Status400BadRequest);
 
         // re-check conflicts
         await EnsureNoConflictAsync(booking.RoomId, booking.StartDate, booking.EndDate, booking.Id);
@@ -274,13 +274,13 @@ public class BookMeetingRoomService
     public async Task<BookMeetingRoomDTO> RejectAsync(int bookingId, RejectMeetingRoomDTO dto)
     {
         var userId = _userContext.EmployeeId;
-        if (!IsHr(userId)) throw new BusinessException("Chỉ HR mới được từ chối.", 400);
+        if (!IsHr(userId)) throw new BusinessException("Chỉ HR mới được từ chối.", StatusCodes.Status400BadRequest);
 
         var booking = await BaseGraph().FirstOrDefaultAsync(b => b.Id == bookingId)
-                      ?? throw new BusinessException("Không tìm thấy lịch đặt phòng họp.", 404);
+                      ?? throw new BusinessException("Không tìm thấy lịch đặt phòng họp.", StatusCodes.Status404NotFound);
 
         if (booking.Status != BookMeetingRoomStatus.Pending)
-            throw new BusinessException("Chỉ có thể từ chối lịch đang chờ.", 400);
+            throw new BusinessException("Chỉ có thể từ chối lịch đang chờ.", StatusCodes.Status400BadRequest);
 
         booking.Status = BookMeetingRoomStatus.Rejected;
         // Only null falls back to the default. An empty or blank reason is stored as given.
@@ -301,14 +301,14 @@ public class BookMeetingRoomService
         var userId = _userContext.EmployeeId;
 
         var booking = await BaseGraph().FirstOrDefaultAsync(b => b.Id == bookingId)
-                      ?? throw new BusinessException("Không tìm thấy lịch đặt phòng họp.", 404);
+                      ?? throw new BusinessException("Không tìm thấy lịch đặt phòng họp.", StatusCodes.Status404NotFound);
 
         // Only the registrant may cancel; HR gets no exception here.
         if (booking.RegistrantUserId != userId)
-            throw new BusinessException("Chỉ người đặt phòng mới được hủy.", 400);
+            throw new BusinessException("Chỉ người đặt phòng mới được hủy.", StatusCodes.Status400BadRequest);
 
         if (booking.Status != BookMeetingRoomStatus.Pending)
-            throw new BusinessException("Chỉ có thể hủy lịch đang chờ phê duyệt.", 400);
+            throw new BusinessException("Chỉ có thể hủy lịch đang chờ phê duyệt.", StatusCodes.Status400BadRequest);
 
         booking.Status = BookMeetingRoomStatus.Cancelled;
         booking.CancelReason = dto.Reason ?? "Hủy";

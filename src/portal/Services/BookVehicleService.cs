@@ -60,15 +60,15 @@ namespace portal.Services
         private static void EnsureNotInPast(DateTime start, DateTime end)
         {
             var now = DateTime.UtcNow;
-            if (start < now) throw new BusinessException("Không được đặt lịch trước thời điểm hiện tại.", 400);
-            if (end <= start) throw new BusinessException("Thời gian kết thúc phải sau thời gian bắt đầu.", 400);
+            if (start < now) throw new BusinessException("Không được đặt lịch trước thời điểm hiện tại.", StatusCodes.Status400BadRequest);
+            if (end <= start) throw new BusinessException("Thời gian kết thúc phải sau thời gian bắt đầu.", StatusCodes.Status400BadRequest);
         }
 
         private async Task EnsureNoConflictAsync(int vehicleId, DateTime start, DateTime end, int? ignoreBookingId = null)
         {
             // ApproveAsync calls this without EnsureNotInPast, so the ordering check is repeated
             // here.
-            if (end <= start) throw new BusinessException("EndDate phải lớn hơn StartDate.", 400);
+            if (end <= start) throw new BusinessException("EndDate phải lớn hơn StartDate.", StatusCodes.Status400BadRequest);
 
             // Cancelled, Rejected and Archived bookings free their slot; every other status,
             // including Pending, blocks it.
@@ -88,7 +88,7 @@ namespace portal.Services
             // The overlap test treats slots as half-open. A booking ending at 10:00 does not clash
             // with one starting at 10:00, but one ending at 10:01 does.
             if (conflict)
-                throw new BusinessException("Trùng lịch: xe đã có lịch trong khoảng thời gian này.", 400);
+                throw new BusinessException("Trùng lịch: xe đã có lịch trong khoảng thời gian này.", StatusCodes.Status400BadRequest);
         }
 
         // -------------------
@@ -258,15 +258,15 @@ namespace portal.Services
 
 
             var booking = await BaseGraph().FirstOrDefaultAsync(b => b.Id == id)
-                ?? throw new BusinessException("Không tìm thấy lịch đặt xe.", 404);
+                ?? throw new BusinessException("Không tìm thấy lịch đặt xe.", StatusCodes.Status404NotFound);
 
             // chỉ cho sửa khi Pending
             if (booking.Status != BookVehicleStatus.Pending)
-                throw new BusinessException("Chỉ được sửa khi đang chờ phê duyệt.", 400);
+                throw new BusinessException("Chỉ được sửa khi đang chờ phê duyệt.", StatusCodes.Status400BadRequest);
 
             // quyền: chỉ người tạo hoặc HR được sửa
             if (!isHr && booking.RegistrantUserId != userId)
-                throw new BusinessException("Bạn không có quyền chỉnh sửa lịch này.", 400);
+                throw new BusinessException("Bạn không có quyền chỉnh sửa lịch này.", StatusCodes.Status400BadRequest);
 
             // Fields left out keep their stored values, and the merged slot is what gets
             // validated. Changing only EndDate is still checked against the stored start.
@@ -304,14 +304,14 @@ namespace portal.Services
         {
             var userId = _userContext.EmployeeId;
             if (!IsHr(userId))
-                throw new BusinessException("Chỉ HR mới được duyệt.", 400);
+                throw new BusinessException("Chỉ HR mới được duyệt.", StatusCodes.Status400BadRequest);
 
             
             var booking = await BaseGraph().FirstOrDefaultAsync(b => b.Id == bookingId)
-                ?? throw new BusinessException("Không tìm thấy lịch.", 400);
+                ?? throw new BusinessException("Không tìm thấy lịch.", StatusCodes.Status400BadRequest);
 
             if (booking.Status != BookVehicleStatus.Pending)
-                throw new BusinessException("Chỉ có thể duyệt lịch đang chờ.", 400);
+                throw new BusinessException("Chỉ có thể duyệt lịch đang chờ.", StatusCodes.Status400BadRequest);
 
             // Validate driver XOR external
             var hasDriver = dto.DriverId is > 0;
@@ -319,7 +319,7 @@ namespace portal.Services
 
             // A DriverId of zero or less counts as no driver.
             if (!hasDriver && !hasExternal)
-                throw new BusinessException("Phải chọn tài xế hoặc nhập tên tài xế khác.", 400);
+                throw new BusinessException("Phải chọn tài xế hoặc nhập tên tài xế khác.", StatusCodes.Status400BadRequest);
 
             // (khuyến nghị) chạy lại conflict lần nữa lúc duyệt
             await EnsureNoConflictAsync(booking.VehicleId, booking.StartDate, booking.EndDate, ignoreBookingId: booking.Id);
@@ -348,13 +348,13 @@ namespace portal.Services
         public async Task<BookVehicleDTO> RejectAsync(int bookingId, RejectRideDTO dto)
         {
             var userId = _userContext.EmployeeId;
-            if (!IsHr(userId)) throw new BusinessException("Chỉ HR mới được từ chối.", 400);
+            if (!IsHr(userId)) throw new BusinessException("Chỉ HR mới được từ chối.", StatusCodes.Status400BadRequest);
 
             var booking = await BaseGraph().FirstOrDefaultAsync(b => b.Id == bookingId)
-                ?? throw new BusinessException("Không tìm thấy lịch.", 400);
+                ?? throw new BusinessException("Không tìm thấy lịch.", StatusCodes.Status400BadRequest);
 
             if (booking.Status != BookVehicleStatus.Pending)
-                throw new BusinessException("Lịch đã được xử lý trước đó.", 400);
+                throw new BusinessException("Lịch đã được xử lý trước đó.", StatusCodes.Status400BadRequest);
 
             // Rejected releases the slot for conflict checks. ApprovedById and ApprovedAt record
             // who rejected it and when.
@@ -375,14 +375,14 @@ namespace portal.Services
             var userId = _userContext.EmployeeId;
 
             var booking = await BaseGraph().FirstOrDefaultAsync(b => b.Id == bookingId)
-                ?? throw new BusinessException("Không tìm thấy lịch.", 400);
+                ?? throw new BusinessException("Không tìm thấy lịch.", StatusCodes.Status400BadRequest);
 
             // chỉ người tạo được hủy
             if (booking.RegistrantUserId != userId)
-                throw new BusinessException("Chỉ người tạo mới được hủy.", 400);
+                throw new BusinessException("Chỉ người tạo mới được hủy.", StatusCodes.Status400BadRequest);
 
             if (booking.Status != BookVehicleStatus.Pending)
-                throw new BusinessException("Chỉ được hủy khi đang chờ phê duyệt.", 400);
+                throw new BusinessException("Chỉ được hủy khi đang chờ phê duyệt.", StatusCodes.Status400BadRequest);
 
             // Ownership is checked before status, so HR cannot cancel through this path. The
             // approval fields are reset, and the slot is released.
