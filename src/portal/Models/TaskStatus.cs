@@ -2,7 +2,7 @@ namespace portal.Models {
     /// <summary>
     /// Represents the status of a task throughout its lifecycle.
     /// </summary>
-    public enum TaxStatus {
+    public enum TaskStatus {
         /// <summary>
         /// Indicates that the task is awaiting for approval.
         /// </summary>
